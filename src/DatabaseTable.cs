@@ -13,7 +13,7 @@ public class Database<InfoType>
 	//
 	//
 	//========================================
-	public Database( string tablepath, AssetBundle ab, bool import )
+	public Database( string tablepath, AssetBundle ab, bool import = false )
 	{
 		// In import mode the table and every info file are encrypted files under
 		// persistentDataPath and can be written. Otherwise entries are read-only text assets from

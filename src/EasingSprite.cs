@@ -96,7 +96,7 @@ public class EasingSprite : MonoBehaviour
 	}
 
 
-	public void ScaleTo(Vector3 target, float time, EASING easing)
+	public void ScaleTo(Vector3 target, float time, EASING easing = EASING.NONE)
 	{
 		scale = this.transform.localScale;
 		targetScale = target;

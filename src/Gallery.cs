@@ -226,7 +226,7 @@ public class Gallery : MonoBehaviour
 	void OnAction(int player, ImageLayoutLib.ACTION act, string name)
 	{
 		switch (act) {
-		case ImageLayoutLib.ACTION.CLICK:
+		case ImageLayoutLib.ACTION.DECIDE:
 			if (name == "up") {
 				// Scales around the current position; scrolling and dragging start only once Up
 				// finishes and sets modeUp.

@@ -48,7 +48,7 @@ namespace ImageLayoutLib {
             TextureManage.Instance.Release(sourceName);
         }
 
-        public static GameObject Load(string name, int playercount, string[] macro, float basepri, bool child = false) {
+        public static GameObject Load(string name, int playercount, string[] macro = null, float basepri = 0f, bool child = false) {
             string temp = name;
             if (macro != null) {
                 // macro holds (find, replace) pairs applied in order. A trailing odd element is

@@ -12,6 +12,9 @@ public class Texture {
 
 	public Texture(string file) {
 
+		Tex = Resources.Load(file, typeof(Texture2D)) as Texture2D;
+		Width = Tex.width;
+		Height = Tex.height;
 		Tex.wrapMode = TextureWrapMode.Clamp;
 
 	}
