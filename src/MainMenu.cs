@@ -1574,6 +1574,8 @@ public class MainMenu : MonoBehaviour {
                 }
             }
         }
+        // The list follows the chosen sort button.
+        ChangeSort(currentSortName, currentNodeList);
         // A rebuild ends any drag in progress.
         modePreDrag = false;
         modeDrag = false;
