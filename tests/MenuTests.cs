@@ -74,3 +74,85 @@ public class MenuTests
 		Assert.Equal(0, Engine.errors);
 	}
 }
+
+public class MenuPanelTests
+{
+	static void OpenFreePack(Game g) => g.Run("click 720 760", "wait 80", "click 960 540", "wait 150", "click 960 540", "wait 150", "click 960 540", "wait 150");
+
+	[Fact]
+	public void HoverShowsPackageAndPuzzleInfoAndTheWheelScrollsRows()
+	{
+		using var g = new Game();
+		g.Run("move 720 760", "wait 3");
+		Assert.Equal("pack_free", Game.Find("InfoTitle").GetComponent<SpriteRenderer>().sprite.name);
+		Assert.Equal("Puzzle Count : 6", Game.Find("PuzzleCount").GetComponent<TextMesh>().text);
+		Assert.Equal(6, Game.Find("ListLocator").transform.childCount);
+		Assert.NotNull(Game.Find("ThumbnailFrame"));
+
+		OpenFreePack(g);
+		g.Run("move 720 760", "wait 3");
+		Assert.Equal("free_p1", Game.Find("InfoTitle").GetComponent<SpriteRenderer>().sprite.name);
+		Assert.Equal("Artist line 1 (en)", Game.Find("InfoObj 0/Text").GetComponent<TextMesh>().text);
+		Assert.NotNull(Game.Find("InfoObj 12/Adr"));
+		Assert.NotNull(Game.Find("InfoPanel/ScrollBar"));
+		float top = Game.Find("ListLocator").transform.position.y;
+		g.Run("move 1500 300", "wheel -1", "wait 1");
+		Assert.Equal(top + 20f, Game.Find("ListLocator").transform.position.y);
+		g.Run("wheel 1", "wait 1", "wheel 1", "wait 1");
+		Assert.Equal(top, Game.Find("ListLocator").transform.position.y);
+		Assert.Equal(0, Engine.errors);
+	}
+
+	[Fact]
+	public void FavouritesAreSavedListedAndRemoved()
+	{
+		using var g = new Game();
+		OpenFreePack(g);
+		g.Run("click 560 600", "wait 5");
+		Assert.NotNull(Game.Find("free_p1/Sprite/FavoriteOn"));
+		Assert.True(File.Exists(Path.Combine(g.Save, "info", "free_p1.info")));
+		Assert.Contains("free_p1", Crypt.Decrypt(File.ReadAllText(Path.Combine(g.Save, "info.table"))));
+		Assert.Contains("free_p1", Crypt.Decrypt(File.ReadAllText(Path.Combine(g.Save, "favorite.tree"))));
+
+		g.Run("click 140 750", "wait 10");
+		Assert.Equal(new[] { "free_p1" }, Game.ListNodes());
+		g.Run("click 260 600", "wait 30");
+		Assert.Empty(Game.ListNodes());
+		Assert.DoesNotContain("free_p1", Crypt.Decrypt(File.ReadAllText(Path.Combine(g.Save, "favorite.tree"))));
+
+		g.Boot();
+		g.Run("wait 5", "click 140 750", "wait 10");
+		Assert.Empty(Game.ListNodes());
+		Assert.Equal(0, Engine.errors);
+	}
+
+	[Fact]
+	public void DlcPackStaysDisabledAsksForItsStorePageAndRebuildsWhenInstalled()
+	{
+		using var g = new Game();
+		Assert.NotNull(Game.Find("pack_dlc/Sprite/DisableMask"));
+		g.Run("click 400 760", "wait 10");
+		Assert.Equal(new[] { "Back", "dlc_p1" }, Game.ListNodes());
+		Assert.NotNull(Game.Find("dlc_p1/Sprite/DisableMask"));
+		Assert.NotNull(Game.Find("getpack"));
+		g.Run("click 720 760", "wait 5");
+		Assert.Null(Game.Find("StartMenu/startmenu0"));
+
+		g.Run("click 720 120", "wait 2");
+		Assert.Equal(new uint[] { 4001 }, SteamFriends.storePagesOpened);
+
+		SteamApps.InstallDlc(4001);
+		g.Run("wait 10");
+		Assert.Null(Game.Find("dlc_p1/Sprite/DisableMask"));
+		Assert.Null(Game.Find("getpack"));
+		Assert.Equal(0, Engine.errors);
+	}
+
+	[Fact]
+	public void ExitQuits()
+	{
+		using var g = new Game();
+		g.Run("click 140 390");
+		Assert.True(Engine.quit);
+	}
+}
