@@ -61,3 +61,29 @@ public sealed class Game : IDisposable
 		Directory.Delete(Save, true);
 	}
 }
+
+public static class Puzzle
+{
+	const string Help = "wait 150";
+
+	/// <summary>Opens the free package past its first help.</summary>
+	public static void OpenFreePack(this Game g) =>
+		g.Run("click 720 760", "wait 80", "click 960 540", Help, "click 960 540", Help, "click 960 540", Help);
+
+	/// <summary>From the free package, starts free_p1 with piece option 1..3, fixed or rotating.</summary>
+	public static void StartFreeP1(this Game g, int option, bool rotate, bool firstHelp = true)
+	{
+		g.Run("click 720 760", "wait 30", $"click 760 {800 - 110 * option}", rotate ? "click 900 340" : "click 660 340", "click 1240 340", "wait 120");
+		if (firstHelp) g.Run("click 960 540", Help, "click 960 540", Help, "click 960 540", Help);
+	}
+
+	public static GameObject Piece(int x, int y) => Game.Find($"piece_{x:00}_{y:00}");
+
+	/// <summary>Drags from the piece's place to a screen point and lets go.</summary>
+	public static void Drag(this Game g, GameObject piece, float x, float y)
+	{
+		g.Run("wait 30");
+		Vector3 p = piece.transform.position;
+		g.Run($"move {p.x} {p.y}", "wait 1", "down 0", "wait 1", $"move {x} {y}", "wait 1", "up 0", "wait 1");
+	}
+}

@@ -18,6 +18,7 @@ public static class Prefabs
 		Engine.prefabs["Prefab/InfoObjBorder"] = InfoObjBorder;
 		Engine.prefabs["Prefab/InfoObjBlank"] = () => new GameObject( "InfoObjBlank" ).AddComponent<InfoObjBlank>().gameObject;
 		Engine.prefabs["Prefab/InfoObjTwitter"] = InfoObjTwitter;
+		Engine.prefabs["Prefab/MainFrame"] = MainFrame;
 	}
 
 	static GameObject Help()
@@ -78,6 +79,16 @@ public static class Prefabs
 		Child( go, new GameObject( "Icon" ) ).AddComponent<SpriteRenderer>().sprite = Resources.Load<Sprite>( "Images/Icon_TW" );
 		Child( go, new GameObject( "Corider" ) ).AddComponent<BoxCollider>().isTrigger = true;
 		go.AddComponent<InfoObjTwitter>();
+		return go;
+	}
+
+	static GameObject MainFrame()
+	{
+		GameObject go = new GameObject( "MainFrame" );
+		go.transform.localPosition = new Vector3( 792f, 572f, 0f );
+		SpriteRenderer sr = go.AddComponent<SpriteRenderer>();
+		sr.sprite = Resources.Load<Sprite>( "Images/mainframe" );
+		sr.drawMode = SpriteDrawMode.Sliced;
 		return go;
 	}
 }

@@ -82,9 +82,10 @@ public static class Program
 			case "keyup": Input.SetKey( Input.KeyOf( a[1] ), false ); break;
 			case "wait": Wait( int.Parse( a[1] ) ); break;
 			case "dump":
+				string name = line.Trim().Substring( 4 ).Trim();
 				foreach( GameObject go in Engine.Objects.ToList() )
 				{
-					if( a.Length > 1 ? go.name == a[1] : go.transform.parent == null ) Dump( go, 0 );
+					if( name.Length > 0 ? go.name == name : go.transform.parent == null ) Dump( go, 0 );
 				}
 				break;
 			case "quit": Application.Quit(); break;

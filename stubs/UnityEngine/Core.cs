@@ -402,20 +402,26 @@ namespace UnityEngine
 				if (co.owner.destroyed || !co.owner.gameObject.activeInHierarchy) { coroutines.Remove(co); continue; }
 				if (Ready(co.waiting) && !Step(co)) coroutines.Remove(co);
 			}
+			DestroyQueued();
+			if (pendingScene != null) {
+				string s = pendingScene;
+				pendingScene = null;
+				LoadScene(s);
+				DestroyQueued();
+			}
+			frame++;
+			Time.time += Time.deltaTime;
+			Input.EndFrame();
+		}
+
+		static void DestroyQueued()
+		{
 			foreach (var o in destroyQueue.ToList()) {
 				if (o is GameObject go && go.activeInHierarchy) Deactivate(go);
 				DestroyNow(o);
 			}
 			destroyQueue.Clear();
 			Prune();
-			if (pendingScene != null) {
-				string s = pendingScene;
-				pendingScene = null;
-				LoadScene(s);
-			}
-			frame++;
-			Time.time += Time.deltaTime;
-			Input.EndFrame();
 		}
 
 		public static void Quit()
