@@ -63,12 +63,18 @@ public class MenuTests
 	public void SortButtonsReorderTheList()
 	{
 		using var g = new Game();
+		var progress = new PuzzleSaveInfo();
+		progress.Reset();
+		progress.arrangement = 5;
+		GameManager.Instance.puzzleSaveInfoDB.AddInfo("free_p3", "info", progress);
 		OpenFreePack(g);
 		g.Run("click 880 600", "wait 5");
 		g.Run("click 720 960", "wait 20");
 		Assert.Equal(new[] { "Back", "free_p2", "free_p1", "free_p3", "free_p4", "free_p5", "free_p6" }, Game.ListNodes());
 		g.Run("click 560 960", "wait 20");
-		Assert.Equal(new[] { "Back", "free_p1", "free_p3", "free_p4", "free_p5", "free_p6", "free_p2" }, Game.ListNodes());
+		Assert.Equal(new[] { "Back", "free_p1", "free_p4", "free_p5", "free_p6", "free_p2", "free_p3" }, Game.ListNodes());
+		g.Run("click 880 960", "wait 20");
+		Assert.Equal(new[] { "Back", "free_p3", "free_p1", "free_p2", "free_p4", "free_p5", "free_p6" }, Game.ListNodes());
 		g.Run("click 400 960", "wait 20");
 		Assert.Equal(new[] { "Back", "free_p1", "free_p2", "free_p3", "free_p4", "free_p5", "free_p6" }, Game.ListNodes());
 		Assert.Equal(0, Engine.errors);

@@ -76,4 +76,117 @@ public class PuzzleTests
 		Assert.NotNull(Game.Find("free_p1/Sprite/ClearFix1"));
 		Assert.Equal(0, Engine.errors);
 	}
+
+	[Fact]
+	public void RightClickAndDoubleClickRotatePiecesWhenRotationIsOn()
+	{
+		using var g = new Game();
+		g.OpenFreePack();
+		g.StartFreeP1(2, true);
+		int rot = Model(0, 0).Rot;
+		Vector3 p = Puzzle.Piece(0, 0).transform.position;
+		g.Run($"click {p.x} {p.y} 1", "wait 30");
+		Assert.Equal((rot + 1) % 4, Model(0, 0).Rot);
+
+		g.Drag(Puzzle.Piece(0, 0), 392, 362);
+		rot = Model(0, 0).Rot;
+		g.Run("wait 30", "down 0", "wait 1", "up 0", "wait 1", "down 0", "wait 1", "up 0", "wait 30");
+		Assert.Equal((rot + 1) % 4, Model(0, 0).Rot);
+		Assert.Equal(PieceModel.PLACE.MAIN, Model(0, 0).Place);
+		g.Run("move 392 362", "wait 1", "down 1", "wait 1", "up 1", "wait 30");
+		Assert.Equal((rot + 2) % 4, Model(0, 0).Rot);
+		Assert.Equal(0, Engine.errors);
+	}
+
+	[Fact]
+	public void TrayScrollsByWheelPageButtonsAndBar()
+	{
+		using var g = new Game();
+		g.OpenFreePack();
+		g.StartFreeP1(3, false);
+		Transform tray = Game.Find("list base").transform;
+		float top = tray.position.y;
+		g.Run("move 1000 600", "wheel -1", "wait 1");
+		Assert.Equal(top + 80, tray.position.y);
+		g.Run("wheel 1", "wait 1");
+		Assert.Equal(top, tray.position.y);
+		g.Run("click 1670 120", "wait 30");
+		float bottom = tray.position.y;
+		Assert.True(bottom > top);
+		g.Run("click 1670 1040", "wait 30");
+		Assert.Equal(top, tray.position.y);
+
+		Vector3 bar = Game.Find("ScrollBar").transform.position;
+		g.Run($"move {bar.x + 12} {bar.y - 10}", "wait 1", "down 0", "wait 1", $"move {bar.x + 12} {bar.y - 1000}", "wait 1", "up 0", "wait 1");
+		Assert.Equal(bottom, tray.position.y);
+		Assert.Equal(0, Engine.errors);
+	}
+
+	[Fact]
+	public void EdgeFilterPreviewSkinsAndTraysFollowTheirButtons()
+	{
+		using var g = new Game();
+		g.OpenFreePack();
+		g.StartFreeP1(3, false);
+		g.Run("click 80 540", "wait 5");
+		Assert.Null(Puzzle.Piece(2, 1));
+		Assert.NotNull(Puzzle.Piece(0, 1));
+		g.Run("click 80 540", "wait 5");
+		Assert.NotNull(Puzzle.Piece(2, 1));
+
+		Assert.Null(Game.Find("PreviewWindow"));
+		g.Run("click 80 640", "wait 5");
+		GameObject preview = Game.Find("PreviewWindow");
+		Assert.NotNull(preview);
+		float scale = preview.transform.Find("Image").localScale.x;
+		g.Run("move 960 540", "wheel 1", "wait 1");
+		Assert.True(preview.transform.Find("Image").localScale.x > scale);
+		g.Run("down 0", "wait 1", "move 700 600", "wait 1", "up 0", "wait 1");
+		Assert.Equal(new Vector2(700, 600), (Vector2)preview.transform.position);
+
+		g.Run("click 500 50", "wait 5");
+		Assert.Equal("basesp3", Game.Find("mat").GetComponent<SpriteRenderer>().sprite.name);
+		g.Run("click 1130 50", "wait 5");
+		Assert.NotNull(Game.Find("puzzlebase2"));
+		Assert.Equal("scroll2", Game.Find("ScrollBar").GetComponent<SpriteRenderer>().sprite.name);
+		Assert.Equal(0, Engine.errors);
+	}
+
+	static void TurnToZero(Game g, int x, int y)
+	{
+		while (Model(x, y).Rot != 0) {
+			Vector3 p = Puzzle.Piece(x, y).transform.position;
+			g.Run($"click {p.x} {p.y} 1", "wait 30");
+		}
+	}
+
+	[Fact]
+	public void ReturnSavesAndContinueRestoresPiecesLinksAndRotations()
+	{
+		using var g = new Game();
+		g.OpenFreePack();
+		g.StartFreeP1(1, true);
+		TurnToZero(g, 0, 0);
+		TurnToZero(g, 1, 0);
+		g.Drag(Puzzle.Piece(0, 0), 492, 362);
+		g.Drag(Puzzle.Piece(1, 0), 1092, 362);
+		int[] rots = { Model(0, 1).Rot, Model(1, 1).Rot };
+		g.Run("click 80 1020", "wait 80");
+		Assert.True(File.Exists(Path.Combine(g.Save, "puzzle", "free_free_p1.sav")));
+		Assert.Equal("Pieces: 2/4", Game.Find("free_p1/Sprite/Counter").GetComponent<TextMesh>().text);
+
+		g.Run("click 720 760", "wait 30");
+		Assert.NotNull(Game.Find("modewindow0"));
+		g.Run("click 1160 350", "wait 80");
+		Assert.Equal(new Vector2(492, 362), (Vector2)Puzzle.Piece(0, 0).transform.position);
+		Assert.Same(Model(1, 0), Model(0, 0).Link.First(l => l != null));
+		Assert.Equal(rots, new[] { Model(0, 1).Rot, Model(1, 1).Rot });
+		Assert.Equal(PieceModel.PLACE.LIST, Model(1, 1).Place);
+
+		g.Run("click 80 1020", "wait 80", "click 720 760", "wait 30", "click 760 350", "wait 5", "click 810 480", "wait 30");
+		Assert.NotNull(Game.Find("startmenu0"));
+		g.Run("click 1240 340", "wait 120");
+		Assert.Equal(4, Game.Find("list base").transform.childCount);
+		Assert.Equal(0, Engine.errors);
+	}
 }

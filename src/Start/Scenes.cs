@@ -75,6 +75,7 @@ public static class Scenes
 		preview.transform.localPosition = new Vector3( 960f, 540f, 100f );
 		GameObject window = new GameObject( "Window" );
 		window.transform.SetParent( preview.transform );
+		window.transform.localPosition = Vector3.zero;
 		SpriteRenderer srWindow = window.AddComponent<SpriteRenderer>();
 		srWindow.sprite = Resources.Load<Sprite>( "Images/white" );
 		srWindow.drawMode = SpriteDrawMode.Sliced;
