@@ -192,16 +192,6 @@ public class SoundTable2 : MonoBehaviour
 		}
 	}
 
-	public float GetBGMVolume()
-	{
-		return bgmVolume;
-	}
-
-	public float GetSEVolume()
-	{
-		return seVolume;
-	}
-
 	public void PlaySE( SE se )
 	{
 		PlayEffect( se.ToString().ToLower() );

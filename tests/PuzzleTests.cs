@@ -69,7 +69,9 @@ public class PuzzleTests
 		Assert.Contains("ACH_FREE_P1", SteamUserStats.achievements);
 		Assert.Contains("ACH_PACK_FREE_ALL", SteamUserStats.achievements);
 
-		g.Run("wait 400", "click 960 540", "wait 250");
+		g.Run("wait 400", "click 960 540", "wait 40");
+		Assert.False(SoundTable2.Instance.IsPlayingBGM());
+		g.Run("wait 210");
 		Assert.NotNull(Game.Find("MainMenu"));
 		Assert.Contains("free_p1", Game.ListNodes());
 		g.Run("wait 120");

@@ -83,6 +83,7 @@ namespace UnityEngine
 			foreach (var c in components) if (c is T t && !c.destroyed) return t;
 			return null;
 		}
+		public T[] GetComponents<T>() where T : class => components.Where(c => !c.destroyed).OfType<T>().ToArray();
 		public Component GetComponent(Type t) => components.FirstOrDefault(c => t.IsInstanceOfType(c) && !c.destroyed);
 
 		public void SetActive(bool value)
