@@ -10,10 +10,6 @@ using Xunit;
 /// </summary>
 public class MenuTests
 {
-	const string Help = "wait 150";
-
-	static void OpenFreePack(Game g) => g.Run("click 720 760", "wait 80", "click 960 540", Help, "click 960 540", Help, "click 960 540", Help);
-
 	[Fact]
 	public void BootShowsTheFirstHelpOnceThenThePackageList()
 	{
@@ -41,7 +37,7 @@ public class MenuTests
 		g.Run("click 140 570", "wait 10");
 		Assert.Equal(new[] { "pack_dlc", "pack_free" }, Game.ListNodes());
 		g.Run("click 140 840", "wait 10");
-		OpenFreePack(g);
+		g.OpenFreePack();
 		Assert.Equal(new[] { "Back", "free_p1", "free_p2", "free_p3", "free_p4", "free_p5", "free_p6" }, Game.ListNodes());
 		Assert.Equal(120f, Game.Find("free_p6").transform.position.y);
 
@@ -67,7 +63,7 @@ public class MenuTests
 		progress.Reset();
 		progress.arrangement = 5;
 		GameManager.Instance.puzzleSaveInfoDB.AddInfo("free_p3", "info", progress);
-		OpenFreePack(g);
+		g.OpenFreePack();
 		g.Run("click 880 600", "wait 5");
 		g.Run("click 720 960", "wait 20");
 		Assert.Equal(new[] { "Back", "free_p2", "free_p1", "free_p3", "free_p4", "free_p5", "free_p6" }, Game.ListNodes());
@@ -83,8 +79,6 @@ public class MenuTests
 
 public class MenuPanelTests
 {
-	static void OpenFreePack(Game g) => g.Run("click 720 760", "wait 80", "click 960 540", "wait 150", "click 960 540", "wait 150", "click 960 540", "wait 150");
-
 	[Fact]
 	public void HoverShowsPackageAndPuzzleInfoAndTheWheelScrollsRows()
 	{
@@ -95,7 +89,7 @@ public class MenuPanelTests
 		Assert.Equal(6, Game.Find("ListLocator").transform.childCount);
 		Assert.NotNull(Game.Find("ThumbnailFrame"));
 
-		OpenFreePack(g);
+		g.OpenFreePack();
 		g.Run("move 720 760", "wait 3");
 		Assert.Equal("free_p1", Game.Find("InfoTitle").GetComponent<SpriteRenderer>().sprite.name);
 		Assert.Equal("Artist line 1 (en)", Game.Find("InfoObj 0/Text").GetComponent<TextMesh>().text);
@@ -113,7 +107,7 @@ public class MenuPanelTests
 	public void FavouritesAreSavedListedAndRemoved()
 	{
 		using var g = new Game();
-		OpenFreePack(g);
+		g.OpenFreePack();
 		g.Run("click 560 600", "wait 5");
 		Assert.NotNull(Game.Find("free_p1/Sprite/FavoriteOn"));
 		Assert.True(File.Exists(Path.Combine(g.Save, "info", "free_p1.info")));
