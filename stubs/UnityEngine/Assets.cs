@@ -33,15 +33,11 @@ namespace UnityEngine
 		}
 		/// <summary>Ends the frame loop after OnApplicationQuit.</summary>
 		public static void Quit() => Engine.Quit();
-		/// <summary>Where the stand-in sends a URL that the game opens through the system.</summary>
-		public static Action<string> openURL = url => Engine.output("[OpenURL] " + url);
-		public static void OpenURL(string url) => openURL(url);
 	}
 
 	public static class Debug
 	{
 		public static void Log(object m) => Engine.output($"[{Engine.frame}] {m}");
-		public static void LogWarning(object m) => Engine.output($"[{Engine.frame}] Warning: {m}");
 		public static void LogError(object m) => Engine.output($"[{Engine.frame}] Error: {m}");
 	}
 
@@ -292,7 +288,6 @@ namespace UnityEngine.Events
 	{
 		readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
 		public void AddListener(UnityAction<T0> a) => listeners.Add(a);
-		public void Invoke(T0 arg) { foreach (var l in listeners.ToList()) l(arg); }
 	}
 }
 
