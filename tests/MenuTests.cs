@@ -29,6 +29,22 @@ public class MenuTests
 	}
 
 	[Fact]
+	public void ForeignSaveFilesFallBackToDefaults()
+	{
+		using var g = new Game();
+		foreach (string f in new[] { "config.sav", "favorite.tree", "playing.tree", "info.table" })
+			File.WriteAllText(Path.Combine(g.Save, f), "not written by the game");
+		g.Boot();
+		Assert.Equal(5, GameManager.Instance.configInfo.vol_bgm);
+		Assert.Equal("default", GameManager.Instance.configInfo.bgmfolder);
+		g.Run("wait 70", "click 960 540", "wait 80", "click 140 750", "wait 10");
+		Assert.Empty(Game.ListNodes());
+		g.Run("click 140 840", "wait 10");
+		Assert.Equal(new[] { "pack_dlc", "pack_free" }, Game.ListNodes());
+		Assert.Equal(0, Engine.errors);
+	}
+
+	[Fact]
 	public void BrowseTabsPackagesBackAndScroll()
 	{
 		using var g = new Game();
