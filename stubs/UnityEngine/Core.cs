@@ -11,7 +11,8 @@ namespace UnityEngine
 	public class Object
 	{
 		internal bool destroyed;
-		public string name { get; set; } = string.Empty;
+		string _name = string.Empty;
+		public virtual string name { get => _name; set => _name = value; }
 
 		static bool IsNull(Object o) => o is null || o.destroyed;
 		public static bool operator ==(Object a, Object b)
@@ -68,7 +69,6 @@ namespace UnityEngine
 		{
 			var c = (Component)Activator.CreateInstance(t, true);
 			c.gameObject = this;
-			c.name = name;
 			components.Add(c);
 			if (c is TextMesh && GetComponent<MeshRenderer>() == null) AddComponent<MeshRenderer>();
 			if (c is BoxCollider box) box.FitRenderer();
@@ -117,6 +117,7 @@ namespace UnityEngine
 	public class Component : Object
 	{
 		public GameObject gameObject { get; internal set; }
+		public override string name { get => gameObject.name; set => gameObject.name = value; }
 		public Transform transform => gameObject.transform;
 		public string tag { get => gameObject.tag; set => gameObject.tag = value; }
 		public T GetComponent<T>() where T : class => gameObject.GetComponent<T>();
