@@ -30,11 +30,6 @@ public class FadeManager : MonoBehaviour
 		}
 	}
 
-	public bool IsFading()
-	{
-		return isFading;
-	}
-
 	public void LoadScene( string scene, float interval )
 	{
 		if( isFading ) return;

@@ -298,10 +298,7 @@ namespace UnityEngine
 		{
 			foreach (var g in Subtree(go).ToList())
 				if (g.activeInHierarchy)
-					foreach (var c in g.components.OfType<MonoBehaviour>().ToList()) {
-						if (!c.awoken) Awake(c);
-						else if (c.enabled) Send(c, "OnEnable");
-					}
+					foreach (var c in g.components.OfType<MonoBehaviour>().ToList()) Awake(c);
 		}
 		internal static void Deactivate(GameObject go)
 		{
@@ -361,7 +358,7 @@ namespace UnityEngine
 		public static void LoadScene(string name)
 		{
 			foreach (var go in objects.ToList())
-				if (!go.destroyed && go.transform.parent == null && !go.transform.root.gameObject.keep) {
+				if (!go.destroyed && go.transform.parent == null && !go.keep) {
 					if (go.activeInHierarchy) Deactivate(go);
 					DestroyNow(go);
 				}
