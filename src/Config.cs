@@ -343,7 +343,7 @@ public class Config : MonoBehaviour
 			}
 			else if( name == "bgmfolder" ){
                 string folder = SoundTable2.Instance.GetBgmFolder();
-                System.Diagnostics.Process.Start( folder );
+                System.Diagnostics.Process.Start( new System.Diagnostics.ProcessStartInfo( folder ){ UseShellExecute = true } );
             }
             else if( name == "prev" ){
 				int max = SoundTable2.Instance.GetTableCount();

@@ -71,7 +71,7 @@ public class InfoObjText : InfoObj
 				if (Input.GetMouseButtonUp (0) == true) {
 					if (Info != null) {
 						// Hands the link to the OS default handler on release while hovered.
-						System.Diagnostics.Process.Start(Info.link);
+						System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Info.link) { UseShellExecute = true });
 					}
 				}
 			}

@@ -94,7 +94,7 @@ public class InfoObjTwitter : InfoObj
 			if (activeID == true) {
 				if (Input.GetMouseButtonUp (0) == true) {
 					if (Info != null) {
-						System.Diagnostics.Process.Start(Info.link);
+						System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Info.link) { UseShellExecute = true });
 					}
 				}
 			}

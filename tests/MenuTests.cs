@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Steamworks;
 using UnityEngine;
 using Xunit;
@@ -116,6 +118,31 @@ public class MenuPanelTests
 		Assert.Equal(top + 20f, Game.Find("ListLocator").transform.position.y);
 		g.Run("wheel 1", "wait 1", "wheel 1", "wait 1");
 		Assert.Equal(top, Game.Find("ListLocator").transform.position.y);
+		Assert.Equal(0, Engine.errors);
+	}
+
+	[Fact]
+	public void ALinkRowHandsItsUrlToTheSystemOpener()
+	{
+		using var g = new Game();
+		string dir = Directory.CreateTempSubdirectory("opener").FullName, opened = Path.Combine(dir, "opened");
+		File.WriteAllText(Path.Combine(dir, "xdg-open"), $"#!/bin/sh\necho \"$1\" > {opened}.part && mv {opened}.part {opened}\n");
+		File.SetUnixFileMode(Path.Combine(dir, "xdg-open"), UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+		string path = Environment.GetEnvironmentVariable("PATH");
+		Environment.SetEnvironmentVariable("PATH", dir + ":" + path);
+		try {
+			g.OpenFreePack();
+			g.Run("move 720 760", "wait 3", "move 1500 300");
+			for (int i = 0; i < 10; i++) g.Run("wheel -1", "wait 1");
+			Vector3 p = Game.Find("InfoObj 12/Adr").transform.position;
+			g.Run($"click {p.x} {p.y}", "wait 5");
+			for (int i = 0; i < 100 && !File.Exists(opened); i++) Thread.Sleep(20);
+			Assert.Equal("https://example.com/puzzle_artist\n", File.ReadAllText(opened));
+		}
+		finally {
+			Environment.SetEnvironmentVariable("PATH", path);
+			Directory.Delete(dir, true);
+		}
 		Assert.Equal(0, Engine.errors);
 	}
 
