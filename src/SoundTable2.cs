@@ -113,9 +113,12 @@ public class SoundTable2 : MonoBehaviour
 		{
 			return false;
 		}
+		if( name != tableName )
+		{
+			bgmIndex = -1;
+		}
 		tableName = name;
 		table = bgmList.GetFiles( name );
-		bgmIndex = -1;
 		if( GameManager.Instance != null && GameManager.Instance.configInfo != null )
 		{
 			SetBGMVolume( GameManager.Instance.configInfo.vol_bgm );

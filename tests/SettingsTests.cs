@@ -45,6 +45,7 @@ public class SettingsTests
 				g.Run("wait 1");
 			}
 			Row("added");
+			Assert.Equal("1 / 2", Game.Find("bgmcount").GetComponent<TextMesh>().text);
 		}
 		finally {
 			File.Delete(added);
