@@ -151,6 +151,12 @@ public class PuzzleTests
 		g.Run("click 1130 50", "wait 5");
 		Assert.NotNull(Game.Find("puzzlebase2"));
 		Assert.Equal("scroll2", Game.Find("ScrollBar").GetComponent<SpriteRenderer>().sprite.name);
+
+		g.Run("click 80 1020", "wait 80", "click 1040 760", "wait 30", "click 760 690", "click 660 340", "click 1240 340", "wait 120");
+		Assert.Equal("free_p2", GameManager.Instance.puzzleMainInfo.puzzleId);
+		Assert.Equal("basesp3", Game.Find("mat").GetComponent<SpriteRenderer>().sprite.name);
+		Assert.NotNull(Game.Find("puzzlebase2"));
+		Assert.Equal("scroll2", Game.Find("ScrollBar").GetComponent<SpriteRenderer>().sprite.name);
 		Assert.Equal(0, Engine.errors);
 	}
 

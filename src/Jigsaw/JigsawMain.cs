@@ -841,6 +841,7 @@ namespace Jigsaw {
                                         PlaySE(SoundTable2.SE.Decide);
                                         ResetSkinButton(i);
                                         skinID = i + 1;
+                                        GameManager.Instance.puzzleMainInfo.skinID = skinID;
 
                                         LoadSkin();
                                         ObjPushBox objBtnRe = imageLayoutBtn.FindObject(skinNameArray[skinID-1]) as ObjPushBox;
@@ -856,6 +857,7 @@ namespace Jigsaw {
                                         PlaySE(SoundTable2.SE.Decide);
                                         ResetTrayButton(i);
                                         trayID = i + 1;
+                                        GameManager.Instance.puzzleMainInfo.trayID = trayID;
 
                                         LoadSkin();
                                         ObjPushBox objBtnRe = imageLayoutBtn.FindObject(trayNameArray[trayID - 1]) as ObjPushBox;
