@@ -51,8 +51,8 @@ public class DebugTests
 			Random.InitState(7);
 			g.StartFreeP1(1, false);
 			Assert.True(InputCapture.StartCapture());
-			g.Run("move 1560 900", "wait 1", "down 0", "wait 1", "move 500 380", "wait 1", "up 0", "wait 30",
-				"move 1560 900", "wait 1", "down 0", "wait 1", "move 1100 300", "wait 1", "up 0", "wait 30");
+			g.Run("move 1600 930", "wait 1", "down 0", "wait 1", "move 500 380", "wait 1", "up 0", "wait 30",
+				"move 1600 930", "wait 1", "down 0", "wait 1", "move 1100 300", "wait 1", "up 0", "wait 30");
 			InputCapture.StopCapture();
 			InputCapture.SaveCapture(file);
 			recorded = Board();

@@ -107,9 +107,16 @@ public class PuzzleTests
 		g.OpenFreePack();
 		g.StartFreeP1(3, false);
 		Transform tray = Game.Find("list base").transform;
+		Vector2[] Slots() => tray.Cast<Transform>().Where(t => t.gameObject.activeInHierarchy && t.GetComponent<PieceModel>().Place == PieceModel.PLACE.LIST)
+			.Select(t => (Vector2)t.localPosition).ToArray();
+		Vector2[] slots = Slots();
+		g.Drag(tray.Cast<Transform>().First(t => (Vector2)t.localPosition == Vector2.zero).gameObject, 500, 380);
+		g.Run("wait 30");
+		Assert.Equal(slots.Length - 1, Slots().Length);
+		Assert.Subset(slots.ToHashSet(), Slots().ToHashSet());
 		float top = tray.position.y;
 		g.Run("move 1000 600", "wheel -1", "wait 1");
-		Assert.Equal(top + 80, tray.position.y);
+		Assert.Equal(top + 70, tray.position.y);
 		g.Run("wheel 1", "wait 1");
 		Assert.Equal(top, tray.position.y);
 		g.Run("click 1670 120", "wait 30");
