@@ -66,8 +66,9 @@ namespace ImageLayoutLib {
             script.sourceName = temp;
             script.Info = TextureManage.Instance.Load(temp);
             // Returns null when the texture manager has no node for the name after macro
-            // replacement.
+            // replacement, and drops the half-made object.
             if (script.Info == null) {
+                Destroy(gameobj);
                 return null;
             }
             script.ObjList = new List<ImageLayoutLib.Object.IILObject>();
@@ -132,7 +133,7 @@ namespace ImageLayoutLib {
 
                     GameObject panelprefab = Resources.Load("ImageLayout/Prefabs/Panel") as GameObject;
                     panelobj = Instantiate(panelprefab);
-                    canvasobj.name = "ImageLayoutPanel";
+                    panelobj.name = "ImageLayoutPanel";
                     panelobj.transform.SetParent(canvasobj.transform);
                     panelobj.transform.localPosition = Vector3.zero;
                     RectTransform rectparent = panelobj.GetComponent<RectTransform>();

@@ -39,8 +39,10 @@ namespace ImageLayoutLib
 			activeIndex = -1;
 			Width = Height = 0;
 			imageLayout = null;
-			// With a zero width or height, Node and link are left null.
+			// With a zero width or height, Node is left empty and link unset.
 			if( w == 0 || h == 0 ) {
+				Node = new NODE[0];
+				link = new InputGroup[4];
 				return;
 			}
 			Width = w;

@@ -65,7 +65,7 @@ namespace ImageLayoutLib.Object
 					GameObject mo = ObjText.Create( canvasmode, layout, a.attr1, parent, a, tex, csize, pri, order );
 					mo.transform.SetParent(obj.transform);
 					mo.SetActive(false);
-					btn.Text.Add(a.attr1, mo.GetComponent<ObjImage>());
+					btn.Text.Add(a.attr1, mo.GetComponent<ObjText>());
 				}
 				else if (a.attr1 == "area")
 				{
@@ -188,7 +188,7 @@ namespace ImageLayoutLib.Object
 				// The toggle happens on push. DECIDE is sent on release while active, even in
 				// radio mode when the push was ignored.
 				bChecked = !bChecked;
-				SetActive("H");
+				SetActive("P");
 			}
 		}
 		/// <summary>

@@ -247,10 +247,13 @@ namespace ImageLayoutLib.Object
 					// 0.6 and falls back to 0.2 within each period.
 					Col.a = Mathf.PingPong(blinkTime, blinkEndAlpha - blinkStartAlpha) + blinkStartAlpha;
 				}
-				else {
+				else if (blinkStartAlpha > blinkEndAlpha) {
 					// Mirror of the rising case, so the alpha moves from sa down toward ea.
 					var chg = -(blinkEndAlpha - blinkStartAlpha);
 					Col.a = -Mathf.PingPong(blinkTime, chg) + blinkStartAlpha;
+				}
+				else {
+					Col.a = blinkStartAlpha;
 				}
 				SetColor(Col);
 			}

@@ -5,7 +5,8 @@ using UnityEngine.UI;
 
 namespace ImageLayoutLib.Object {
 	/// <summary>
-	/// Sprite mask element. A GameObject is only built outside canvas mode.
+	/// Sprite mask element. The SpriteMask is only built outside canvas mode; canvas mode gets a
+	/// plain object in its place.
 	/// </summary>
 	public class ObjMask : ObjSprite {
 		public static GameObject Create(bool canvasmode, ImageLayout layout, string name, GameObject parent, List<Attr> info, Texture2D tex, Vector2 csize, float pri, int order) {
@@ -20,6 +21,9 @@ namespace ImageLayoutLib.Object {
 			int halfH = (int)csize.y/2;
 
 			if( canvasmode ) {
+				obj = new GameObject(name);
+				obj.transform.SetParent(parent.transform);
+				obj.transform.localPosition = new Vector3(info.bi.ox,info.bi.oy,0);
 			} else {
 				obj = new GameObject(name);
 				SpriteMask sm = obj.AddComponent<SpriteMask>();

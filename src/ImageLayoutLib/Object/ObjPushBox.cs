@@ -13,7 +13,7 @@ namespace ImageLayoutLib.Object
     {
         /// <summary>
         /// Look images keyed by attr1. SetActive appends "P" to the requested key while checked, so
-        /// "H" becomes "HP"; "NP" is the fallback.
+        /// "H" becomes "HP"; "NP" ("N" while unchecked) is the fallback.
         /// </summary>
         private Dictionary<string, IILObject> Map;
         private bool bActive;
@@ -386,7 +386,8 @@ namespace ImageLayoutLib.Object
         public void SetActive(string attr)
         {
             // For example, SetActive("P") while checked looks up "PP" first. If that key is
-            // missing, it falls back to "NP". If neither exists, nothing changes.
+            // missing, it falls back to "NP" ("N" when unchecked). If neither exists, nothing
+            // changes.
             string key = attr;
             if (bChecked)
             {
@@ -403,7 +404,7 @@ namespace ImageLayoutLib.Object
             }
             else
             {
-                key = "N" + "P";
+                key = bChecked ? "NP" : "N";
                 if (Map.ContainsKey(key))
                 {
                     Reset();

@@ -42,6 +42,13 @@ namespace ImageLayoutLib.Object
 			int ch = (int)csize.y / 2;
 			if (canvasmode)
 			{
+				// Canvas mode shows the texture on a RawImage, placed as ObjImage places its own.
+				obj = new GameObject(name);
+				RawImage rawimg = obj.AddComponent<RawImage>();
+				rawimg.texture = Resources.Load<Texture2D>(info.attr1);
+				obj.transform.SetParent(parent.transform);
+				obj.transform.localPosition = new Vector3(info.bi.ox, info.bi.oy, 0);
+				obj.transform.localScale = Vector3.one;
 			}
 			else
 			{
@@ -211,12 +218,16 @@ namespace ImageLayoutLib.Object
 				{
 					Col.a = Mathf.PingPong(blinkTime, blinkEndAlpha - blinkStartAlpha) + blinkStartAlpha;
 				}
-				else
+				else if (blinkStartAlpha > blinkEndAlpha)
 				{
 					// This is the descending case: n is the positive span, subtracted from the
 					// start alpha.
 					float n = -(blinkEndAlpha - blinkStartAlpha);
 					Col.a = -Mathf.PingPong(blinkTime, n) + blinkStartAlpha;
+				}
+				else
+				{
+					Col.a = blinkStartAlpha;
 				}
              	SetColor(Col);
             }
