@@ -38,7 +38,10 @@ class AssetBundleBGM
 					ABList.Add(name, ret);
 				}
 				else {
-					AssetBundle ab = AssetBundle.LoadFromFile(file);
+					// A current bundle whose entry was dropped by an earlier scan is still loaded,
+					// so it is listed from memory.
+					AssetBundle ab = (currentBundleName == name && currentBundle != null) ? currentBundle
+					                                                                    : AssetBundle.LoadFromFile(file);
 					if (ab != null) {
 						List<string> files = GetValidateFiles(ab);
 
@@ -49,8 +52,11 @@ class AssetBundleBGM
 							info.files    = files;
 							ABList.Add(name, info);
 						}
-						// Each bundle is loaded only to list its clip names, then fully unloaded.
-						ab.Unload(true);
+						// Each bundle is loaded only to list its clip names, then fully unloaded; the
+						// current one stays loaded.
+						if (ab != currentBundle) {
+							ab.Unload(true);
+						}
 					}
 				}
 			}

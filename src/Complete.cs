@@ -282,8 +282,8 @@ public class Complete : MonoBehaviour {
 				// Staggered start: image i waits i × 0.15 s, so img9 starts after 1.35 s.
 				info[ i ].delay	= i * delay;
 				info[ i ].img.SetColor( info[ i ].col );
+				info[ i ].play	= true;
 			}
-			info[ i ].play	= true;
 		}
 
 		gameObject.SetActive( true );

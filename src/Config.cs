@@ -333,11 +333,13 @@ public class Config : MonoBehaviour
 			}else if( name == "bgmup" ){
 				if( this.topBgmIndex > 0 ){
 					this.topBgmIndex--;
+					this.scrollBar.SetPosition(this.topBgmIndex);
 					SetBgmFolderList();
 				}
 			}else if( name == "bgmdown" ){
 				if( this.topBgmIndex < topBgmIndexMax ){
 					this.topBgmIndex++;
+					this.scrollBar.SetPosition(this.topBgmIndex);
 					SetBgmFolderList();
 				}
 			}

@@ -212,7 +212,7 @@ public class DatabaseTable
 	//========================================
 	public DatabaseTable()
 	{
-
+		Map = new Dictionary<string, string>();
 	}
 
 
@@ -379,7 +379,9 @@ public class DatabaseTable
 	public bool Export( string path, bool crypt )
 	{
 		// Map is NonSerialized, so it is copied back into list only for ToJson. The entry order
-		// follows dictionary enumeration. Map must be non-null here.
+		// follows dictionary enumeration. The paths in Map already carry basedir, so none is
+		// written.
+		basedir = string.Empty;
 		list = new List<DBTableNode>();
 		foreach( KeyValuePair<string, string> pair in Map )
 		{
@@ -657,7 +659,7 @@ public class PuzzleSaveInfo
 			clear_fix.Add( false );
 			clear_rot.Add( false );
 		}
-		arrangement       = 0;
+		piece_idx         = 0;
 		arrangement       = 0;
 		favorite          = false;
 

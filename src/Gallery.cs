@@ -150,6 +150,7 @@ public class Gallery : MonoBehaviour
 				}
 				DispWheel(false);
 				btnCurent = null;
+				modeUp = false;
 			} else {
 				if (minScale < 1f && btnCurent != null) {
 					// Buttons hide after the cursor rests for 2 s and come back when it moves, but

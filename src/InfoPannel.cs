@@ -280,9 +280,9 @@ public class InfoPannel : MonoBehaviour {
 			thumbnailList.Add (tl);
 			idx++;
 		}
-		// Rows are counted with integer division, so 6 thumbnails give 2*95-10 = 180 units of list
-		// height.
-		area_y = (idx/3)*95 - 10;
+		// A partial last row counts as a row, so 6 thumbnails give 2*95-10 = 180 units of list
+		// height, and 7 give 3*95-10 = 275.
+		area_y = ((idx+2)/3)*95 - 10;
 	}
 	private void ClearThumbnailList(){
 		foreach (ThumbnailList tl in thumbnailList) {

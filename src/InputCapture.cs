@@ -403,6 +403,8 @@ public class InputCapture : MonoBehaviour
 		Instance.passFrame = 0;
 		Instance.replayCapture = true;
 		Instance.currentReplayIndex = 0;
+		// Nothing is held at the start, whatever the last replay ended with.
+		Instance.replayInfo.Reset();
 		// Each replay starts with skipping off. ReplaySkipEmptyFrame must be called after this to
 		// turn it on.
 		Instance.replaySkipFrame = false;

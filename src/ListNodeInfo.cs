@@ -624,7 +624,7 @@ public class ListNodeInfo : MonoBehaviour {
 						// false, so callers can wait on it.
 						execEffClear = false;
 						SpriteRenderer	sr = goEffClear.GetComponent<SpriteRenderer>();
-						sr.sortingOrder = 22;
+						sr.sortingOrder = ( goEffClear == objClearRot[ clearEffIndex ] ) ? 23 : 22;
 					}
 					else {
 						// Scale falls from 1.5 to 0.5 over 1.2 s; at 0.6 s it is 1.0.

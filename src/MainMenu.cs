@@ -949,7 +949,7 @@ public class MainMenu : MonoBehaviour {
         // A load already running is asked to stop before this one resets the grid.
         if (loadingList) {
             cancelList = true;
-            yield return new WaitWhile(()=>loadingList == false);
+            yield return new WaitWhile(()=>loadingList);
         }
         // Scrolling jumps back to the top, and the old node objects are destroyed before new ones
         // are made.
@@ -962,8 +962,9 @@ public class MainMenu : MonoBehaviour {
         bool getpack = false;
         bool puzzle = false;
         // One node is made per physics step, so a long list fills in over several frames and input
-        // is blocked by loadingList meanwhile.
-        foreach (PuzzleListNode l in currentNodeList) {
+        // is blocked by loadingList meanwhile. A copy is walked, as the list may be remade or lose
+        // a favourite before the load ends.
+        foreach (PuzzleListNode l in currentNodeList.ToArray()) {
             // 登録リストオブジェクト作成
             GameObject fl = CreateListNode(l);
             // 座標補正
@@ -1086,6 +1087,9 @@ public class MainMenu : MonoBehaviour {
             }
         }
         // transition
+        if (removingPanel != null) {
+            Destroy(removingPanel);
+        }
         removingPanel = obj;
         currentObjList.Remove(obj);
         AlignmentListWithMotion();

@@ -328,6 +328,12 @@ public class ModeSelect : MonoBehaviour
 				btn.transform.SetParent(objMode.transform);
 				btn = imageLayout.FindObject("load") as ImageLayoutLib.Object.ObjButton;
 				btn.transform.SetParent(objMode.transform);
+				// The preview sits on the "thumb" map; the old one went with the old layout.
+				objThumbnail = new GameObject("Thumbnail");
+				SpriteRenderer thumbsr = objThumbnail.AddComponent<SpriteRenderer>();
+				thumbsr.sortingLayerName = "Gallery";
+				thumbsr.sortingOrder = 6;
+				objThumbnail.transform.localPosition = imageLayout.GetLocatorMapPosition("thumb");
 				if (objThumbnail != null)
 				{
 					objThumbnail.transform.SetParent(objMode.transform);

@@ -45,6 +45,7 @@ public class PlaySE : MonoBehaviour
 		for (int i = 0; i < PlaySeList.Length; i++) {
 			Channel ch = new Channel();
 			ch.go = new GameObject("SE");
+			ch.go.transform.SetParent(transform);
 			ch.source = ch.go.AddComponent<AudioSource>();
 			PlaySeList[i] = ch;
 		}

@@ -67,6 +67,17 @@ public class DebugTests
 			g.Run("wait 80");
 			Assert.False(InputCapture.isReplaying());
 			Assert.Equal(recorded, Board());
+
+			// A replay that ended with a button held leaves nothing held for the next one.
+			Assert.True(InputCapture.StartCapture());
+			g.Run("down 1", "wait 1");
+			InputCapture.StopCapture();
+			InputCapture.SaveCapture(file);
+			g.Run("up 1", "wait 1");
+			InputCapture.ReplayCapture(file);
+			g.Run("wait 5");
+			InputCapture.ReplayCapture(file);
+			Assert.False(InputCapture.GetMouseButton(1));
 			Assert.Equal(0, Engine.errors);
 		}
 		File.Delete(file);

@@ -163,9 +163,14 @@ public class MenuPanelTests
 		Assert.Empty(Game.ListNodes());
 		Assert.DoesNotContain("free_p1", Crypt.Decrypt(File.ReadAllText(Path.Combine(g.Save, "favorite.tree"))));
 
+		// One removed while the favourite list is still loading.
+		g.Run("click 140 840", "wait 10", "click 720 760", "wait 20", "click 560 600", "click 880 600", "click 240 280", "click 560 280", "click 880 280");
+		g.Run("click 140 750", "click 260 600", "wait 30");
+		Assert.Equal(new[] { "free_p2", "free_p3", "free_p4", "free_p5" }, Game.ListNodes());
+
 		g.Boot();
 		g.Run("wait 5", "click 140 750", "wait 10");
-		Assert.Empty(Game.ListNodes());
+		Assert.Equal(new[] { "free_p2", "free_p3", "free_p4", "free_p5" }, Game.ListNodes());
 		Assert.Equal(0, Engine.errors);
 	}
 
@@ -184,8 +189,13 @@ public class MenuPanelTests
 		g.Run("click 720 120", "wait 2");
 		Assert.Equal(new uint[] { 4001 }, SteamFriends.storePagesOpened);
 
+		// Installed while the root list is still loading.
+		g.Run("click 700 500 1");
 		SteamApps.InstallDlc(4001);
 		g.Run("wait 10");
+		Assert.Equal(new[] { "pack_dlc", "pack_free" }, Game.ListNodes());
+		Assert.Null(Game.Find("pack_dlc/Sprite/DisableMask"));
+		g.Run("click 400 760", "wait 10");
 		Assert.Null(Game.Find("dlc_p1/Sprite/DisableMask"));
 		Assert.Null(Game.Find("getpack"));
 		Assert.Equal(0, Engine.errors);

@@ -97,6 +97,16 @@ public class PuzzleTests
 		Assert.Equal(PieceModel.PLACE.MAIN, Model(0, 0).Place);
 		g.Run("move 392 362", "wait 1", "down 1", "wait 1", "up 1", "wait 30");
 		Assert.Equal((rot + 2) % 4, Model(0, 0).Rot);
+
+		// A double click that turns the last piece right completes the puzzle.
+		foreach (var (x, y) in new[] { (0, 0), (1, 0), (2, 0), (0, 1), (1, 1) }) {
+			TurnTo(g, x, y);
+			g.Drag(Puzzle.Piece(x, y), 392 + 400 * x, 362 + 420 * y);
+		}
+		TurnTo(g, 2, 1, 3);
+		g.Drag(Puzzle.Piece(2, 1), 1192, 782);
+		g.Run("wait 30", "down 0", "wait 1", "up 0", "wait 1", "down 0", "wait 1", "up 0", "wait 30");
+		Assert.NotNull(Game.Find("Complete"));
 		Assert.Equal(0, Engine.errors);
 	}
 
@@ -167,9 +177,9 @@ public class PuzzleTests
 		Assert.Equal(0, Engine.errors);
 	}
 
-	static void TurnToZero(Game g, int x, int y)
+	static void TurnTo(Game g, int x, int y, int rot = 0)
 	{
-		while (Model(x, y).Rot != 0) {
+		for (int i = 0; i < 4 && Model(x, y).Rot != rot; i++) {
 			Vector3 p = Puzzle.Piece(x, y).transform.position;
 			g.Run($"click {p.x} {p.y} 1", "wait 30");
 		}
@@ -181,8 +191,8 @@ public class PuzzleTests
 		using var g = new Game();
 		g.OpenFreePack();
 		g.StartFreeP1(1, true);
-		TurnToZero(g, 0, 0);
-		TurnToZero(g, 1, 0);
+		TurnTo(g, 0, 0);
+		TurnTo(g, 1, 0);
 		g.Drag(Puzzle.Piece(0, 0), 492, 362);
 		g.Drag(Puzzle.Piece(1, 0), 1092, 362);
 		int[] rots = { Model(0, 1).Rot, Model(1, 1).Rot };
@@ -192,6 +202,7 @@ public class PuzzleTests
 
 		g.Run("click 720 760", "wait 30");
 		Assert.NotNull(Game.Find("modewindow0"));
+		Assert.Equal("free_p1", Game.Find("modewindow0/window/Thumbnail").GetComponent<SpriteRenderer>().sprite.name);
 		g.Run("click 1160 350", "wait 80");
 		Assert.Equal(new Vector2(492, 362), (Vector2)Puzzle.Piece(0, 0).transform.position);
 		Assert.Same(Model(1, 0), Model(0, 0).Link.First(l => l != null));

@@ -51,6 +51,20 @@ public class SettingsTests
 			File.Delete(added);
 		}
 
+		// The playing bundle, taken away while the settings are closed, is listed again on its
+		// return.
+		string calm = Path.Combine(Application.dataPath, "BGM", "calm"), away = Path.Combine(g.Save, "calm");
+		g.Run("click 1480 880", "wait 5");
+		File.Move(calm, away);
+		try {
+			g.Run("click 140 480", "wait 10", "click 1480 880", "wait 5");
+		}
+		finally {
+			File.Move(away, calm);
+		}
+		g.Run("click 140 480", "wait 10");
+		Row("calm");
+
 		g.Run("click 1480 880", "wait 5");
 		Assert.Null(Game.Find("Config"));
 		g.Boot();
@@ -123,6 +137,11 @@ public class SettingsTests
 		Assert.Equal(0.5f, img.localScale.x);
 		g.Run("click 900 500 1", "wait 40");
 		Assert.Null(Game.Find("Gallery/img"));
+
+		// Closed while zoomed in, the gallery takes no more drags.
+		g.Run("click 720 760", "wait 40", "click 1760 120", "wait 40", "click 900 500 1", "wait 40");
+		Assert.Null(Game.Find("Gallery/img"));
+		g.Run("move 900 500", "wait 1", "down 0", "wait 1", "move 900 600", "wait 1", "up 0", "wait 1");
 		Assert.Equal(0, Engine.errors);
 	}
 

@@ -640,6 +640,7 @@ namespace Jigsaw {
                                 pm.Place = PieceModel.PLACE.MAIN;
                             }
                             clearDragList();
+                            dragMain = null;
                             if (CheckClear()) {
                                 ClearPuzzle();
                             }
