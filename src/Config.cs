@@ -160,7 +160,7 @@ public class Config : MonoBehaviour
 	private void AdjustSliderPosition(int id, int vol )
 	{
 		float w = rectSlider[id].width;
-		float d = (float)vol/10.0f*w;
+		float d = vol/10.0f*w;
 		float x = rectSlider[id].x + d;
 		float y = rectSlider[id].y + rectSlider[id].height*0.5f;
 		this.objSlider[id].transform.localPosition = new Vector3( x, y, 40 );

@@ -50,7 +50,7 @@ public class InfoPanelArtist : MonoBehaviour
 				o.x = -24f;
 				o.y = -16f;
 				goCorider.transform.localPosition = o;
-				exHeight = (float)tmIdTW.fontSize + 8f;		//fontSizeで計算しているが、characterSizeの関係で実際より少し広くなる
+				exHeight = tmIdTW.fontSize + 8f;		//fontSizeで計算しているが、characterSizeの関係で実際より少し広くなる
 			}
 		} else {
 			openAdr = string.Empty;

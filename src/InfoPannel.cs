@@ -312,25 +312,25 @@ public class InfoPannel : MonoBehaviour {
 			case "text":	// テキスト
 				GameObject ot = Resources.Load("Prefab/InfoObjText") as GameObject;
 				if (ot != null) {
-					iol.go = (GameObject)GameObject.Instantiate(ot);
+					iol.go = GameObject.Instantiate(ot);
 				}
 				break;
 			case "border":	// 水平線
 				GameObject ob = Resources.Load("Prefab/InfoObjBorder") as GameObject;
 				if (ob != null) {
-					iol.go = (GameObject)GameObject.Instantiate(ob);
+					iol.go = GameObject.Instantiate(ob);
 				}
 				break;
 			case "twitter":	// ツイッター
 				GameObject oi = Resources.Load("Prefab/InfoObjTwitter") as GameObject;
 				if (oi != null) {
-					iol.go = (GameObject)GameObject.Instantiate(oi);
+					iol.go = GameObject.Instantiate(oi);
 				}
 				break;
 			case "blank":	// 空白
 				GameObject oc = Resources.Load("Prefab/InfoObjBlank") as GameObject;
 				if (oc != null) {
-					iol.go = (GameObject)GameObject.Instantiate(oc);
+					iol.go = GameObject.Instantiate(oc);
 				}
 				break;
 			}
@@ -477,7 +477,7 @@ public class InfoPannel : MonoBehaviour {
 		// パズル数
 		GameObject goPuzzleCount = Resources.Load("Prefab/InfoText") as GameObject;
 		if (goPuzzleCount != null) {
-			this.goPuzzleCount = (GameObject)GameObject.Instantiate(goPuzzleCount);
+			this.goPuzzleCount = GameObject.Instantiate(goPuzzleCount);
 			this.goPuzzleCount.name = "PuzzleCount";
 			this.goPuzzleCount.transform.SetParent (goPanelBase.transform);
 			tmPuzzleCount = this.goPuzzleCount.GetComponent<TextMesh> ();
@@ -487,7 +487,7 @@ public class InfoPannel : MonoBehaviour {
 		// コピーライト
 		GameObject goCopyright = Resources.Load("Prefab/InfoCopyright") as GameObject;
 		if (goCopyright != null) {
-			this.goCopyright = (GameObject)GameObject.Instantiate(goCopyright);
+			this.goCopyright = GameObject.Instantiate(goCopyright);
 			this.goCopyright.name = "Copyright";
 			this.goCopyright.transform.SetParent (goPanelBase.transform);
 			tmCopyright = this.goCopyright.GetComponent<TextMesh> ();
@@ -513,7 +513,7 @@ public class InfoPannel : MonoBehaviour {
 		// スクロールバー
 		GameObject goScrollBar = Resources.Load("Prefab/InfoScrollBar") as GameObject;
 		if (goScrollBar != null) {
-			this.goScrollBar = (GameObject)GameObject.Instantiate(goScrollBar);
+			this.goScrollBar = GameObject.Instantiate(goScrollBar);
 			this.goScrollBar.name = "ScrollBar";
 			this.goScrollBar.transform.SetParent (goPanelBase.transform);
 			this.goScrollBar.SetActive (false);

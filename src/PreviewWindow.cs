@@ -133,7 +133,7 @@ public class PreviewWindow : MonoBehaviour {
 		sy = this.Tex.height;
 	    }
 	    float w=1.0f, h=1.0f;
-	    float sc = (float)this.Scale*0.1f;
+	    float sc = this.Scale*0.1f;
 	    s1 = new Vector3( sc, sc, 1 );
 	    w = sx*sc;
 	    h = sy*sc;

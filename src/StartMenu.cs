@@ -502,7 +502,7 @@ public class StartMenu : MonoBehaviour
 			// These objects go under the window so they scale with its open and close motion.
 			for (int ii = 0; ii < 6; ii++)
 			{
-				Component obj = imageLayout.FindObject(objcomp[ii]) as Component;
+				Component obj = imageLayout.FindObject(objcomp[ii]);
 				obj.transform.SetParent(window.transform);
 			}
 		}

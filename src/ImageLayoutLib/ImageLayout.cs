@@ -715,10 +715,10 @@ namespace ImageLayoutLib {
                 // on the active item.
                 ImageLayoutLib.Object.IILObject obj = FindObject(actobj);
                 if (push) {
-                    CheckObjectPush(p, ((Component)obj).gameObject);
+                    CheckObjectPush(p, obj.gameObject);
                 }
                 else {
-                    CheckObjectRelease(p, ((Component)obj).gameObject);
+                    CheckObjectRelease(p, obj.gameObject);
                 }
             }
             else if (!push && OnActionFunc != null) {
@@ -848,9 +848,9 @@ namespace ImageLayoutLib {
             }
             for (int i = 0; i < col; i++) {
                 int number = num % 10;
-                // Comparing as UnityEngine.Object also treats destroyed objects as null.
-                if ( (images[i] as UnityEngine.Object) != null ) {
-                    ImageLayoutLib.Object.ObjImage img = ((Component)images[i]).GetComponent<ImageLayoutLib.Object.ObjImage>();
+                // The comparison also treats destroyed objects as null.
+                if ( images[i] != null ) {
+                    ImageLayoutLib.Object.ObjImage img = images[i].GetComponent<ImageLayoutLib.Object.ObjImage>();
                     List<Attr> la = tmn.Search(number.ToString());
                     if (la.Count > 0) { 
                         img.SetImage(la[0], tmn.Tex);

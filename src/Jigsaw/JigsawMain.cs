@@ -267,7 +267,7 @@ namespace Jigsaw {
             param.tex_main = Tex;
             param.tex_mask = MaskTex;
             // Scale from the nominal mask size to the loaded texture, e.g. 2048 / 1024 gives 2.
-            param.mask_scale = new Vector2((float)MaskTex.width / (float)pzSetting.current.maskW, (float)MaskTex.height / (float)pzSetting.current.maskH);
+            param.mask_scale = new Vector2((float)MaskTex.width / pzSetting.current.maskW, (float)MaskTex.height / pzSetting.current.maskH);
             param.col_area = rq;
             param.docking = new bool[4];
 
@@ -415,8 +415,8 @@ namespace Jigsaw {
                 SetScrollBarSize();
             }
 
-            float texW = (float)Tex.width;
-            float texH = (float)Tex.height;
+            float texW = Tex.width;
+            float texH = Tex.height;
             float aspectR = texH / texW;
 
             GameObject goPreview = GameObject.Find("PreviewWindow");

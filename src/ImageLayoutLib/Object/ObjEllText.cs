@@ -39,7 +39,7 @@ namespace ImageLayoutLib.Object
 				return null;
 			}
 
-			GameObject obj = Instantiate(prefab) as GameObject;
+			GameObject obj = Instantiate(prefab);
 			obj.name = name;
 			obj.transform.SetParent(parent.transform);
 			

@@ -57,12 +57,12 @@ namespace ImageLayoutLib.Object
 					return null;
 				}
 
-				obj = Instantiate(prefab) as GameObject;
+				obj = Instantiate(prefab);
 				obj.name = name;
 				obj.transform.SetParent(parent.transform);
 
 				RawImage rawimg = obj.GetComponent<RawImage>();
-				rawimg.texture = tex as Texture;
+				rawimg.texture = tex;
 				// The v range is flipped into Unity's bottom-up UVs. For example, v1 0.1 and v2
 				// 0.3 give y 0.7 and height 0.2.
 				rawimg.uvRect = new Rect(
@@ -130,7 +130,7 @@ namespace ImageLayoutLib.Object
 		{
 			RawImage rawimg = GetComponent<RawImage>();
 			if (rawimg != null) {
-				rawimg.texture = tex as Texture;
+				rawimg.texture = tex;
 				rawimg.uvRect = new Rect(
 					info.bi.u1, 1.0f - info.bi.v2,
 					info.bi.u2 - info.bi.u1, info.bi.v2 - info.bi.v1);

@@ -31,7 +31,7 @@ namespace ImageLayoutLib.Object
 				GameObject prefab = Resources.Load("ImageLayout/Prefabs/ObjText") as GameObject;
 				if (prefab == null) return null;
 
-				obj = UnityEngine.Object.Instantiate(prefab) as GameObject;
+				obj = UnityEngine.Object.Instantiate(prefab);
 				obj.name = name;
 				obj.transform.SetParent(parent.transform);
 				RectTransform rc = obj.GetComponent<RectTransform>();
@@ -138,7 +138,7 @@ namespace ImageLayoutLib.Object
 				TextMesh t = GetTextMesh();
 				if (t != null)
 				{
-					t.characterSize = (float)size;
+					t.characterSize = size;
 				}
 			}
 		}

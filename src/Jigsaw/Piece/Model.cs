@@ -163,11 +163,11 @@ public class Model : MonoBehaviour, IComparable
         g.name = name;
         g.AddComponent<SortingLayer>();
 
-        float tex_main_w = (float)p.tex_main.width;
-        float tex_main_h = (float)p.tex_main.height;
+        float tex_main_w = p.tex_main.width;
+        float tex_main_h = p.tex_main.height;
 
-	float tex_mask_w = (float)p.tex_mask.width;
-	float tex_mask_h = (float)p.tex_mask.height;
+	float tex_mask_w = p.tex_mask.width;
+	float tex_mask_h = p.tex_mask.height;
 
 	var o = g.AddComponent<Model>();
 
