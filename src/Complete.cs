@@ -50,8 +50,6 @@ public class Complete : MonoBehaviour {
 			ImageLayoutLib.ImageLayout comLayout = objImage.GetComponent<ImageLayoutLib.ImageLayout>();
 			if( comLayout != null ){
 				Vector2 canvas = comLayout.GetCanvasSize();
-				int canvas_width = (int)canvas.x;//リアルタッチポイントを作る為、int化
-				int canvas_height = (int)canvas.y;
 				comLayout.RegistActionFunc( OnAction );
 				comLayout.Realize( false, canvas );
 				comLayout.SetSortingLayerName( "Config" );//指定のソートレイヤーに変更

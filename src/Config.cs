@@ -47,8 +47,6 @@ public class Config : MonoBehaviour
 				if( cmp != null ){
 
 					Vector2 sysSize = cmp.GetCanvasSize();
-					int scr_width = (int)sysSize.x;
-					int scr_height = (int)sysSize.y;
 					cmp.RegistActionFunc( this.OnAction );
 					cmp.Realize( false,
 								sysSize,

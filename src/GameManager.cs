@@ -235,7 +235,7 @@ public class GameManager : MonoBehaviour
 
 		// サウンドテーブル
 		GameObject obj = new GameObject( "SoundTable" );
-		SoundTable2 sd = obj.AddComponent<SoundTable2>();
+		obj.AddComponent<SoundTable2>();
 		MakeSoundTable();
 
 		// デバッグモードかどうか

@@ -17,7 +17,6 @@ public class InfoObjTwitter : InfoObj
 	public override void SetInfo(TreeNodeInfo.Info.InfoObj info)
 	{
 		base.SetInfo (info);
-		var language = (int)GameManager.Instance.configInfo.language;
 		if (Text != null) {
 			Text.fontSize = info.size;
 			// Always text[0]; the language setting is not used.

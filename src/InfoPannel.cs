@@ -297,7 +297,6 @@ public class InfoPannel : MonoBehaviour {
 		ClearThumbnailList ();
 		ClearArtistList ();
 		area_y = 0f;
-		int			idx = (int)GameManager.Instance.configInfo.language;
 
 		// パズル製作者一覧を取得
 		int	i = 0;

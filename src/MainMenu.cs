@@ -958,7 +958,6 @@ public class MainMenu : MonoBehaviour {
         listBase.transform.localPosition = listBasePos;
 
         ClearCurrentList();
-        Database<TreeNodeInfo> db = GameManager.Instance.puzzleNodeDB;
         bool getpack = false;
         bool puzzle = false;
         // One node is made per physics step, so a long list fills in over several frames and input
@@ -1229,11 +1228,9 @@ public class MainMenu : MonoBehaviour {
             PuzzleTree tree = currentTree.MoveToChild(info.GetID());
             if (tree != null) {
                 if (currentMode != MODE.gallery) {
-                    cnt = tree.GetListCount().ToString();
                     cnt = "Puzzles: " + tree.GetListCount().ToString();
                 } else {
                     int clearpacks = 0;
-                    Database<TreeNodeInfo> db = GameManager.Instance.puzzleNodeDB;
                     List<string> phlist = tree.GetIDList();
                     foreach (string ph in phlist) {
                         PuzzleSaveInfo psi = GameManager.Instance.puzzleSaveInfoDB.GetInfo(ph);
@@ -1243,7 +1240,6 @@ public class MainMenu : MonoBehaviour {
                             }
                         }
                     }
-                    cnt = tree.GetListCount().ToString();
                     cnt = clearpacks.ToString() + " / " + tree.GetListCount().ToString();
                 }
                 TreeNodeInfo.Info pkinfo = nodeinfo.GetInfo();

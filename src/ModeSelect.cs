@@ -305,8 +305,6 @@ public class ModeSelect : MonoBehaviour
 			{
 				Vector2 imageSize = compil.GetCanvasSize();
 
-				int width = (int)imageSize.x;
-				int height = (int)imageSize.y;
 
 				compil.RegistActionFunc(OnAction);
 

@@ -140,8 +140,6 @@ public class PreviewWindow : MonoBehaviour {
 	    if ( this.goImage != null )
 		this.goImage.transform.localScale = s1;
 	    if ( this.spWindow != null ) {
-		float sx1 = this.spWindow.sprite.texture.width;
-		float sy1 = this.spWindow.sprite.texture.height;
 		// Window size is image pixels plus a 32-pixel margin, over 100. Example: 1000x600 at Scale
 		// 6 gives (6.32, 3.92).
 		float w1 = (w+32)/100.0f;

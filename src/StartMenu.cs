@@ -460,8 +460,6 @@ public class StartMenu : MonoBehaviour
 			{
 				Vector2 imageSize = compil.GetCanvasSize();
 
-				int width = (int)imageSize.x;
-				int height = (int)imageSize.y;
 
 				compil.RegistActionFunc(OnAction);
 

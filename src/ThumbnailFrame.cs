@@ -13,7 +13,7 @@ public class ThumbnailFrame : MonoBehaviour
 		// 親
 		GameObject	obj = new GameObject("ThumbnailFrame");
 		obj.transform.localPosition = Vector3.zero;
-		ThumbnailFrame anime = obj.AddComponent<ThumbnailFrame>();
+		obj.AddComponent<ThumbnailFrame>();
 
 		// サムネイル
 		GameObject	thumb = new GameObject("Thumbnail");

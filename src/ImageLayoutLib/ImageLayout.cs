@@ -730,7 +730,6 @@ namespace ImageLayoutLib {
         /// slot.
         /// </summary>
         private void ActionCancel(int p, bool push) {
-            int idx = GetPlayerIndex(p);
             if (!push && OnActionFunc != null) {
                 OnActionFunc(p, ACTION.CANCEL, string.Empty);
             }

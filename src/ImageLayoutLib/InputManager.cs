@@ -13,7 +13,7 @@ namespace ImageLayoutLib
 	    public static GameObject Create(int count)
 	    {
 		    GameObject obj = new GameObject("InputManager");
-		    var im = obj.AddComponent<InputManager>();
+		    obj.AddComponent<InputManager>();
 		    // Creates the shared ILInput instance, or reuses it with the new player count.
 		    ILInput.Create(count);
 		    return obj;

@@ -415,10 +415,6 @@ namespace Jigsaw {
                 SetScrollBarSize();
             }
 
-            float texW = Tex.width;
-            float texH = Tex.height;
-            float aspectR = texH / texW;
-
             GameObject goPreview = GameObject.Find("PreviewWindow");
             if(goPreview != null) {
                 previewWindow = goPreview.GetComponent<PreviewWindow>();
@@ -1056,7 +1052,7 @@ namespace Jigsaw {
             else if (areaTray.Contains(m) && dragPieceList.Count == 1) {
                 stopMoveReserve();
                 int ins = searchPieceFromPos(m);
-                bool res = InsertList(ins, dragPieceList[0]);
+                InsertList(ins, dragPieceList[0]);
                 moveReserve(ins);
                 removeMainPiece(dragPieceList[0]);
                 dragPieceList[0].changePri(0);
@@ -1215,7 +1211,6 @@ namespace Jigsaw {
             if (objComplete != null) {
                 Complete comp = objComplete.GetComponent<Complete>();
                 if (comp != null) {
-                    AssetBundle assetBundle = GameManager.Instance.puzzleMainInfo.assetBundle;
                     comp.Play(Tex);
                 }
             }
@@ -1452,7 +1447,6 @@ namespace Jigsaw {
         }
 
         private int searchPieceFromPos(Vector2 p) {
-            Vector2 listBasePos = goListBase.transform.localPosition;
             Rect r = new Rect(rectListPiece);
             Vector2 offset = new Vector2(rectListPiece.width / 2.0f, rectListPiece.height / 2.0f);
             int emptyCount = 0;
@@ -1505,7 +1499,6 @@ namespace Jigsaw {
                 listPieceSize = new Vector2(40,40);
             }
 
-            int end = start;
             for (int k = start; k < listReserve.Count; k++) {
                 PieceModel m = listReserve[k];
                 if (m != null) {
@@ -1519,7 +1512,6 @@ namespace Jigsaw {
                         cnt++;
                     }
                 }
-                end++;
             }
         }
 
@@ -1679,9 +1671,6 @@ namespace Jigsaw {
             res = false;
 
             int px, py;
-            int bx, by;                 // for  debug
-            bx = m.nBlockPosX;
-            by = m.nBlockPosY;
             px = m.nNowBlockX;
             py = m.nNowBlockY;
 
@@ -2224,7 +2213,6 @@ namespace Jigsaw {
                 beforeBgmFolder = GameManager.Instance.configInfo.bgmfolder;
                 dispConfig = true;
                 DispMask();
-                SpriteRenderer sp = objBG.GetComponent<SpriteRenderer>();
                 imageLayoutBtn.EnableInput(false);
                 imageLayout.EnableInput(false);
                 objConfig.Open();

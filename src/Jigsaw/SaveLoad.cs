@@ -12,8 +12,6 @@ namespace Jigsaw
 		public static string Save(List<Piece.Model> listPiece, List<Piece.Model> listReserve, SaveData.PLAYINFO playInfo, int click_count)
 		{
 			SaveData data = new SaveData();
-			int      nPiece   = listPiece.Count;
-			int      nReserve = listReserve.Count;
 			
 			data.main_info    = new List<SaveData.MAININFO>();
 			data.reserve_info = new List<SaveData.RESERVEINFO>();

@@ -48,8 +48,6 @@ namespace ImageLayoutLib.Object
 			le.imageLayout = layout;
 			le.modeCanvas = canvasmode;
 
-			Text text = obj.GetComponent<Text>();
-
 			RectTransform rc = obj.GetComponent<RectTransform>();
 			rc.sizeDelta = new Vector2(info.bi.w, info.bi.h);
 			// The pivot is bottom-left, so half the size is subtracted to keep the centre at

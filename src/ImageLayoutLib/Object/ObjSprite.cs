@@ -54,8 +54,6 @@ namespace ImageLayoutLib.Object
 			{
 				// J-MODEモード
 				obj = new GameObject(name);
-				Vector2 size = new Vector2(0.5f, 0.5f);
-
 				SpriteRenderer renderer = obj.AddComponent<SpriteRenderer>();
 				renderer.sprite = Resources.Load<Sprite>(info.attr1);
 				renderer.sortingOrder = order;
