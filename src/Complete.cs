@@ -17,7 +17,7 @@ public class Complete : MonoBehaviour {
 	};
 	private FLOW Flow			= FLOW.WAIT;
 	//エフェクト再生画像
-	private GameObject srMain = null;
+	private GameObject objMain = null;
 	private SpriteRenderer srMask = null;
 
 	//白フェード用カラー
@@ -86,13 +86,13 @@ public class Complete : MonoBehaviour {
 				if( Flow == FLOW.TEXIN ){
 					waitPass			= 0.0f;
 					//------
-					if( srMain != null ){
-						srMain.SetActive( true );
+					if( objMain != null ){
+						objMain.SetActive( true );
 					}
 				}
 				break;
 			case FLOW.TEXIN:
-				if( srMain != null ){
+				if( objMain != null ){
 					waitPass += Time.deltaTime;
 					if( waitPass >= 0.5f ){
 						waitPass	= 0.5f;
@@ -119,7 +119,7 @@ public class Complete : MonoBehaviour {
 				break;
 
 			case FLOW.IN:
-				bool bBox	= false;
+				bool bSpinning	= false;
 
 				for( int i = 0; i < 10; i++ ){
 					if( info[ i ].play == true ){
@@ -168,11 +168,11 @@ public class Complete : MonoBehaviour {
 							info[ i ].img.SetScale( info[ i ].scale );
 							info[ i ].img.SetColor( info[ i ].col );
 						}
-						bBox		= true;
+						bSpinning		= true;
 					}
 				}
 				// Move on only once every image has finished its spin-in.
-				if( bBox == false ){
+				if( bSpinning == false ){
 					Flow		= FLOW.WAITINPUT;
 				}
 				break;
@@ -194,7 +194,7 @@ public class Complete : MonoBehaviour {
 				break;
 
 			case FLOW.OUT:
-				bool bBox2	= false;
+				bool bLeaving	= false;
 
 				for( int i = 0; i < 10; i++ ){
 					if( info[ i ].play == true ){
@@ -230,11 +230,11 @@ public class Complete : MonoBehaviour {
 							info[ i ].img.SetPosition( info[ i ].pos + info[ i ].pos_delta );
 							info[ i ].img.SetColor( info[ i ].col );
 						}
-						bBox2		= true;
+						bLeaving		= true;
 					}
 				}
 				// Clearing bPlay makes IsPlay report the end of the sequence.
-				if( bBox2 == false ){
+				if( bLeaving == false ){
 					Flow		= FLOW.WAIT;
 					bPlay		= false;
 				}
@@ -258,7 +258,7 @@ public class Complete : MonoBehaviour {
 
 		//------
 		if( tex != null ){
-			srMain	= CreateMainSprite( tex );
+			objMain	= CreateMainSprite( tex );
 		}
 		//マスクスプライト
 		GameObject objMask	= CreateMaskSprite( tex );
@@ -303,39 +303,39 @@ public class Complete : MonoBehaviour {
 			height		= tex.height / 16.0f;
 		}
 		//生成
-		Sprite sprNumber	= (Sprite)Resources.Load( "Images/white", typeof( Sprite ) );
-		GameObject objNumber	= new GameObject( "mask sprite" );
-		SpriteRenderer srNumber	= objNumber.AddComponent<SpriteRenderer>();
-		srNumber.sprite			= sprNumber;
-		srNumber.color			= colMask;
-		srNumber.sortingLayerName	= "Config";
+		Sprite sprWhite	= (Sprite)Resources.Load( "Images/white", typeof( Sprite ) );
+		GameObject objSprite	= new GameObject( "mask sprite" );
+		SpriteRenderer srSprite	= objSprite.AddComponent<SpriteRenderer>();
+		srSprite.sprite			= sprWhite;
+		srSprite.color			= colMask;
+		srSprite.sortingLayerName	= "Config";
 		// A higher order than the main sprite draws the white mask on top of it.
-		srNumber.sortingOrder		= 1;
+		srSprite.sortingOrder		= 1;
 		//配置
-		objNumber.transform.SetParent( gameObject.transform );
-		objNumber.transform.localPosition	= new Vector3( 792, 992, 90 );
-		objNumber.transform.localScale		= new Vector3( width, height, 1 );
+		objSprite.transform.SetParent( gameObject.transform );
+		objSprite.transform.localPosition	= new Vector3( 792, 992, 90 );
+		objSprite.transform.localScale		= new Vector3( width, height, 1 );
 
-		return objNumber;
+		return objSprite;
 	}
 
 	private GameObject CreateMainSprite( Texture2D tex ){
-		GameObject objNumber	= new GameObject( "main sprite" );
-		SpriteRenderer srNumber	= objNumber.AddComponent<SpriteRenderer>();
+		GameObject objSprite	= new GameObject( "main sprite" );
+		SpriteRenderer srSprite	= objSprite.AddComponent<SpriteRenderer>();
 
 		//スプライト準備
 		Rect rc				= new Rect( 0,0, tex.width, tex.height );
 		// Pivot at top centre, one pixel per unit.
-		srNumber.sprite		= Sprite.Create( tex, rc, new Vector2( 0.5f, 1.0f ), 1.0f );
+		srSprite.sprite		= Sprite.Create( tex, rc, new Vector2( 0.5f, 1.0f ), 1.0f );
 
-		srNumber.sortingLayerName	= "Config";
-		srNumber.sortingOrder		= 0;
+		srSprite.sortingLayerName	= "Config";
+		srSprite.sortingOrder		= 0;
 		//配置
-		objNumber.transform.SetParent( gameObject.transform );
-		objNumber.transform.localPosition	= new Vector3( 792, 992, 100 );
-		objNumber.SetActive( false );
+		objSprite.transform.SetParent( gameObject.transform );
+		objSprite.transform.localPosition	= new Vector3( 792, 992, 100 );
+		objSprite.SetActive( false );
 
-		return objNumber;
+		return objSprite;
 	}
 
 }

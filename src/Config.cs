@@ -184,11 +184,11 @@ public class Config : MonoBehaviour
 
 		if( Input.GetMouseButtonDown(0) ){
 			pushID = -1;
-			RaycastHit m_Hit;
-			Ray m_Ray = Camera.main.ScreenPointToRay( Input.mousePosition );
-			if( Physics.Raycast( m_Ray, out m_Hit ) ){
+			RaycastHit hit;
+			Ray ray = Camera.main.ScreenPointToRay( Input.mousePosition );
+			if( Physics.Raycast( ray, out hit ) ){
 				for( int i=0; i<2; ++i ){
-					if( m_Hit.collider.gameObject == this.objSlider[i] ){
+					if( hit.collider.gameObject == this.objSlider[i] ){
 						pushID = i;
 						drag = true;
 						break;

@@ -262,9 +262,9 @@ public class Gallery : MonoBehaviour
 			float fScl = Input.GetAxis ("Mouse ScrollWheel");
 			if (fScl != 0) {
 				Vector3 v = img.transform.localPosition;
-				var posList = v.y - (fScl * 1000f);
-				posList = Mathf.Clamp (posList, posMin, posMax);
-				easingSprite.MoveTo (new Vector3 (960f, posList, 0f), fadeTime, EasingSprite.EASING.OUT);
+				var posY = v.y - (fScl * 1000f);
+				posY = Mathf.Clamp (posY, posMin, posMax);
+				easingSprite.MoveTo (new Vector3 (960f, posY, 0f), fadeTime, EasingSprite.EASING.OUT);
 			}
 		}
 	}

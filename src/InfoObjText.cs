@@ -28,9 +28,9 @@ public class InfoObjText : InfoObj
 		}
 		// The added collider takes the text's bounds, so Height follows the rendered text, plus 8
 		// units of padding. It is also the raycast target for hover.
-		var component = goText.AddComponent<BoxCollider> ();
-		if (component != null) {
-			Height = (int)component.size.y + 8;
+		var box = goText.AddComponent<BoxCollider> ();
+		if (box != null) {
+			Height = (int)box.size.y + 8;
 		} else {
 			Height = info.size + 8;
 		}
@@ -84,8 +84,8 @@ public class InfoObjText : InfoObj
 		RaycastHit hit;
 		// Only the nearest hit counts, so any collider in front blocks the hover.
 		if (Physics.Raycast(ray, out hit) == true) {
-			var component = hit.collider.gameObject;
-			if (component == goText) {
+			var hitObj = hit.collider.gameObject;
+			if (hitObj == goText) {
 				return true;
 			}
 		}

@@ -105,9 +105,9 @@ public class InfoObjTwitter : InfoObj
 		var ray = Camera.main.ScreenPointToRay(Input.mousePosition);
 		RaycastHit hit;
 		if (Physics.Raycast(ray, out hit) == true) {
-			var component = hit.collider.gameObject;
+			var hitObj = hit.collider.gameObject;
 			// Testing the collider rather than the text lets the icon area count as the link.
-			if (component == goCorider) {
+			if (hitObj == goCorider) {
 				return true;
 			}
 		}

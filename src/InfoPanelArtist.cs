@@ -150,9 +150,9 @@ public class InfoPanelArtist : MonoBehaviour
 		var ray = Camera.main.ScreenPointToRay(Input.mousePosition);
 		RaycastHit hit;
 		if (Physics.Raycast(ray, out hit) == true) {
-			var component = hit.collider.gameObject;
+			var hitObj = hit.collider.gameObject;
 			// An inactive collider is never hit, so a panel without a handle never becomes active.
-			if (component == goCorider) {
+			if (hitObj == goCorider) {
 				return true;
 			}
 		}

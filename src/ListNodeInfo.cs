@@ -121,10 +121,10 @@ public class ListNodeInfo : MonoBehaviour {
 		GameObject objShadow = new GameObject( "Shadow" );
 		objShadow.transform.SetParent( transform );
 		objShadow.transform.localPosition = Vector3.zero;
-		SpriteRenderer				sr2 = objShadow.AddComponent<SpriteRenderer>();
-		sr2.sprite = Resources.Load<Sprite>( "Images/pl_shadow" );
-		sr2.sortingLayerName = "ListPiece";
-		sr2.sortingOrder = 0;
+		SpriteRenderer				srShadow = objShadow.AddComponent<SpriteRenderer>();
+		srShadow.sprite = Resources.Load<Sprite>( "Images/pl_shadow" );
+		srShadow.sortingLayerName = "ListPiece";
+		srShadow.sortingOrder = 0;
 		this.objShadow = objShadow;
 
 		objPanelCollider = new GameObject( "Collider" );
@@ -143,8 +143,8 @@ public class ListNodeInfo : MonoBehaviour {
 
 		GameObject objCount = Resources.Load( "Prefab/CountFont" ) as GameObject;
 		if( objCount != null ) {
-			TextMesh tmTemp = objCount.GetComponent<TextMesh>();
-			tmTemp.fontSize = 0;
+			TextMesh tmPrefab = objCount.GetComponent<TextMesh>();
+			tmPrefab.fontSize = 0;
 
 			GameObject obj = Instantiate( objCount );
 			obj.name = "Counter";
@@ -167,28 +167,28 @@ public class ListNodeInfo : MonoBehaviour {
 		GameObject counterbg = new GameObject( "counterbg" );
 		counterbg.transform.SetParent( panel.transform );
 		counterbg.transform.localPosition = new Vector3( 0f, 0f, 1f );
-		SpriteRenderer				sr6 = counterbg.AddComponent<SpriteRenderer>();
-		sr6.sprite = Resources.Load<Sprite>( "Images/pl_infoframe" );
-		sr6.sortingLayerName = "ListPiece";
-		sr6.sortingOrder = 20;
+		SpriteRenderer				srCounterBG = counterbg.AddComponent<SpriteRenderer>();
+		srCounterBG.sprite = Resources.Load<Sprite>( "Images/pl_infoframe" );
+		srCounterBG.sortingLayerName = "ListPiece";
+		srCounterBG.sortingOrder = 20;
 		objCounterBG = counterbg;
 
 		GameObject newMark = new GameObject( "New" );
 		newMark.transform.SetParent( panel.transform );
 		newMark.transform.localPosition = new Vector3( 0f, 0f, 3f );
-		SpriteRenderer				sr17 = newMark.AddComponent<SpriteRenderer>();
-		sr17.sprite = Resources.Load<Sprite>( "Images/pl_new" );
-		sr17.sortingLayerName = "ListPiece";
-		sr17.sortingOrder = 21;
+		SpriteRenderer				srNewMark = newMark.AddComponent<SpriteRenderer>();
+		srNewMark.sprite = Resources.Load<Sprite>( "Images/pl_new" );
+		srNewMark.sortingLayerName = "ListPiece";
+		srNewMark.sortingOrder = 21;
 		objNewMark = newMark;
 
 		GameObject disableMask = new GameObject( "DisableMask" );
 		disableMask.transform.SetParent( panel.transform );
 		disableMask.transform.localPosition = new Vector3( 0f, 0f, 1f );
-		SpriteRenderer				sr14 = disableMask.AddComponent<SpriteRenderer>();
-		sr14.sprite = Resources.Load<Sprite>( "Images/pl_disable" );
-		sr14.sortingLayerName = "ListPiece";
-		sr14.sortingOrder = 10;
+		SpriteRenderer				srDisableMask = disableMask.AddComponent<SpriteRenderer>();
+		srDisableMask.sprite = Resources.Load<Sprite>( "Images/pl_disable" );
+		srDisableMask.sortingLayerName = "ListPiece";
+		srDisableMask.sortingOrder = 10;
 		disableMask.SetActive( false );
 		objDisableMask = disableMask;
 
@@ -199,10 +199,10 @@ public class ListNodeInfo : MonoBehaviour {
 			// same formula for the glow.
 			fg.transform.localPosition = new Vector3( 39f + 43f * i, 120f, 1f );
 			fg.transform.localScale = new Vector3( 0.5f, 0.5f, 1f );
-			SpriteRenderer				sr3 = fg.AddComponent<SpriteRenderer>();
-			sr3.sprite = Resources.Load<Sprite>( "Images/pl_clear"+(i+1)+"_f" );
-			sr3.sortingLayerName = "ListPiece";
-			sr3.sortingOrder = 22;
+			SpriteRenderer				srClearFix = fg.AddComponent<SpriteRenderer>();
+			srClearFix.sprite = Resources.Load<Sprite>( "Images/pl_clear"+(i+1)+"_f" );
+			srClearFix.sortingLayerName = "ListPiece";
+			srClearFix.sortingOrder = 22;
 			fg.SetActive( false );
 			objClearFix[i] = fg;
 
@@ -210,11 +210,11 @@ public class ListNodeInfo : MonoBehaviour {
 			rg.transform.SetParent( panel.transform );
 			rg.transform.localPosition = new Vector3( 39f + 43f * i, 120f, 1f );
 			rg.transform.localScale = new Vector3( 0.5f, 0.5f, 1f );
-			SpriteRenderer				sr4 = rg.AddComponent<SpriteRenderer>();
-			sr4.sprite = Resources.Load<Sprite>( "Images/pl_clear" + (i + 1) + "_r" );
-			sr4.sortingLayerName = "ListPiece";
+			SpriteRenderer				srClearRot = rg.AddComponent<SpriteRenderer>();
+			srClearRot.sprite = Resources.Load<Sprite>( "Images/pl_clear" + (i + 1) + "_r" );
+			srClearRot.sortingLayerName = "ListPiece";
 			rg.SetActive( false );
-			sr4.sortingOrder = 23;
+			srClearRot.sortingOrder = 23;
 			objClearRot[i] = rg;
 		}
 
@@ -222,13 +222,13 @@ public class ListNodeInfo : MonoBehaviour {
 		// rest of the tile.
 		GameObject objMask = new GameObject( "ClearMask" );
 		objMask.transform.SetParent( panel.transform );
-		SpriteRenderer				sr5 = objMask.AddComponent<SpriteRenderer>();
-		sr5.sprite = Resources.Load<Sprite>( "Images/pl_clear_m" );
-		sr5.sortingLayerName = "MainPiece";
-		sr5.sortingOrder = 31;
+		SpriteRenderer				srMask = objMask.AddComponent<SpriteRenderer>();
+		srMask.sprite = Resources.Load<Sprite>( "Images/pl_clear_m" );
+		srMask.sortingLayerName = "MainPiece";
+		srMask.sortingOrder = 31;
 		objMask.SetActive( false );
 		objClearMask = objMask;
-		srClearMask = sr5;
+		srClearMask = srMask;
 
 
 		// objFavorite[0] is the "off" mark and [1] the "on" mark. Both stay null when the node has
@@ -318,10 +318,10 @@ public class ListNodeInfo : MonoBehaviour {
 		GameObject objShadow = new GameObject( "Shadow" );
 		objShadow.transform.SetParent( transform );
 		objShadow.transform.localPosition = Vector3.zero;
-		SpriteRenderer				sr2 = objShadow.AddComponent<SpriteRenderer>();
-		sr2.sprite = Resources.Load<Sprite>( "Images/pl_shadow" );
-		sr2.sortingLayerName = "ListPiece";
-		sr2.sortingOrder = 0;
+		SpriteRenderer				srShadow = objShadow.AddComponent<SpriteRenderer>();
+		srShadow.sprite = Resources.Load<Sprite>( "Images/pl_shadow" );
+		srShadow.sortingLayerName = "ListPiece";
+		srShadow.sortingOrder = 0;
 		this.objShadow = objShadow;
 
 		objPanelCollider = new GameObject( "Collider" );
@@ -532,9 +532,9 @@ public class ListNodeInfo : MonoBehaviour {
 			}
 		}
 		if( backButton ) {
-			SpriteRenderer			sr2 = objPanelSprite.GetComponent<SpriteRenderer>();
-			if( sr2 != null ) {
-				sr2.sprite = Resources.Load<Sprite>( "Images/pl_back" + idx );
+			SpriteRenderer			srPanel = objPanelSprite.GetComponent<SpriteRenderer>();
+			if( srPanel != null ) {
+				srPanel.sprite = Resources.Load<Sprite>( "Images/pl_back" + idx );
 			}
 		}
 		langIndex = idx;

@@ -321,9 +321,9 @@ public class MainMenu : MonoBehaviour {
         // EasingSprite is destroyed at once.
         if (removingPanel != null) {
             bool erase = true;
-            EasingSprite measing = removingPanel.GetComponent<EasingSprite>();
-            if (measing != null) {
-                if (measing.IsMotion()) {
+            EasingSprite esp = removingPanel.GetComponent<EasingSprite>();
+            if (esp != null) {
+                if (esp.IsMotion()) {
                     erase = false;
                 }
             }

@@ -300,17 +300,17 @@ public class ModeSelect : MonoBehaviour
 		goImageLayout = ImageLayout.Load("Images/modewindow"+lang, 1, null, 100.0f, true);
 		if (goImageLayout != null)
 		{
-			ImageLayout	 compil = goImageLayout.GetComponent<ImageLayout>();
-			if (compil != null)
+			ImageLayout	 layout = goImageLayout.GetComponent<ImageLayout>();
+			if (layout != null)
 			{
-				Vector2 imageSize = compil.GetCanvasSize();
+				Vector2 imageSize = layout.GetCanvasSize();
 
 
-				compil.RegistActionFunc(OnAction);
+				layout.RegistActionFunc(OnAction);
 
-				compil.Realize(false, imageSize, null, true, 0);
+				layout.Realize(false, imageSize, null, true, 0);
 			}
-			imageLayout = compil;
+			imageLayout = layout;
 			goImageLayout.SetActive(false);
 		}
 

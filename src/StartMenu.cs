@@ -137,16 +137,16 @@ public class StartMenu : MonoBehaviour
 		string[] objtex = new string[3]{ "text1", "text2", "text3" };
 		for (int ii = 0; ii < 3; ii++)
 		{
-			ImageLayoutLib.Object.ObjText objImg = imageLayout.FindObject(objtex[ii]) as ImageLayoutLib.Object.ObjText;
+			ImageLayoutLib.Object.ObjText objText = imageLayout.FindObject(objtex[ii]) as ImageLayoutLib.Object.ObjText;
 
 			TreeNodeInfo.Info info2 = info.GetInfo();
 			TreeNodeInfo.Piece piece = info2.GetPieceInfo(ii);
 			int total = piece.width * piece.height;
 
-			objImg.SetText(total.ToString() + " Pieces");
+			objText.SetText(total.ToString() + " Pieces");
 
 			// Labels are parented to the window so they follow its scale motion.
-			objImg.transform.SetParent(window.transform);
+			objText.transform.SetParent(window.transform);
 		}
 
 		if (objMode != null)
@@ -455,17 +455,17 @@ public class StartMenu : MonoBehaviour
 		goImageLayout = ImageLayout.Load("Images/startmenu"+lang, 1, null, 100.0f, true);
 		if (goImageLayout != null)
 		{
-			ImageLayout	 compil = goImageLayout.GetComponent<ImageLayout>();
-			if (compil != null)
+			ImageLayout	 layout = goImageLayout.GetComponent<ImageLayout>();
+			if (layout != null)
 			{
-				Vector2 imageSize = compil.GetCanvasSize();
+				Vector2 imageSize = layout.GetCanvasSize();
 
 
-				compil.RegistActionFunc(OnAction);
+				layout.RegistActionFunc(OnAction);
 
-				compil.Realize(false, imageSize, null, true, 0);
+				layout.Realize(false, imageSize, null, true, 0);
 			}
-			imageLayout = compil;
+			imageLayout = layout;
 			goImageLayout.SetActive(false);
 		}
 
@@ -479,18 +479,18 @@ public class StartMenu : MonoBehaviour
 			string[] objtex = new string[3]{ "text1", "text2", "text3" };
 			for (int ii = 0; ii < 3; ii++)
 			{
-				ImageLayoutLib.Object.ObjText objImg = imageLayout.FindObject(objtex[ii]) as ImageLayoutLib.Object.ObjText;
-				objImg.SetFont("Font/@font02");
-				objImg.SetSortingLayerName("Config");
-				objImg.SetAreaMode(true, true);
-				objImg.SetCharacterSize(8);
-				Vector3	orgpos = objImg.GetOrgPosition();
+				ImageLayoutLib.Object.ObjText objText = imageLayout.FindObject(objtex[ii]) as ImageLayoutLib.Object.ObjText;
+				objText.SetFont("Font/@font02");
+				objText.SetSortingLayerName("Config");
+				objText.SetAreaMode(true, true);
+				objText.SetCharacterSize(8);
+				Vector3	orgpos = objText.GetOrgPosition();
 				Vector3 newLoc = new Vector3(orgpos.x, orgpos.y, orgpos.z);
 				// Labels sit 200 units left of their layout position and are anchored lower-left,
 				// so longer counts grow to the right.
 				newLoc.x -= 200.0f;
-				objImg.SetPosition(newLoc);
-				objImg.SetTextAnchor(TextAnchor.LowerLeft);
+				objText.SetPosition(newLoc);
+				objText.SetTextAnchor(TextAnchor.LowerLeft);
 			}
 
 			string[] objcomp = new string[6] {	"check1", "check2", "check3",

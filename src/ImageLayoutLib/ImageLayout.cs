@@ -790,27 +790,27 @@ namespace ImageLayoutLib {
         /// </summary>
         public void SetInputGroupLink(string group, string up, string down, string left, string right) {
             if (inputGroup.ContainsKey(group)) {
-                InputGroup kiten = inputGroup[group];
-                InputGroup kitenUp = null;
-                InputGroup kitenDown = null;
-                InputGroup kitenLeft = null;
-                InputGroup kitenRight = null;
+                InputGroup fromGroup = inputGroup[group];
+                InputGroup upGroup = null;
+                InputGroup downGroup = null;
+                InputGroup leftGroup = null;
+                InputGroup rightGroup = null;
                 if (up != null && inputGroup.ContainsKey(up)) {
-                    kitenUp = inputGroup[up];
+                    upGroup = inputGroup[up];
                 }
                 if (down != null && inputGroup.ContainsKey(down)) {
-                    kitenDown = inputGroup[down];
+                    downGroup = inputGroup[down];
                 }
                 if (left != null && inputGroup.ContainsKey(left)) {
-                    kitenLeft = inputGroup[left];
+                    leftGroup = inputGroup[left];
                 }
                 if (right != null && inputGroup.ContainsKey(right)) {
-                    kitenRight = inputGroup[right];
+                    rightGroup = inputGroup[right];
                 }
-                kiten.SetLink(InputGroup.LINK.UP, kitenUp);
-                kiten.SetLink(InputGroup.LINK.DOWN, kitenDown);
-                kiten.SetLink(InputGroup.LINK.LEFT, kitenLeft);
-                kiten.SetLink(InputGroup.LINK.RIGHT, kitenRight);
+                fromGroup.SetLink(InputGroup.LINK.UP, upGroup);
+                fromGroup.SetLink(InputGroup.LINK.DOWN, downGroup);
+                fromGroup.SetLink(InputGroup.LINK.LEFT, leftGroup);
+                fromGroup.SetLink(InputGroup.LINK.RIGHT, rightGroup);
             }
         }
 

@@ -693,31 +693,31 @@ namespace Jigsaw {
             switch (autoFlow) {
                 case AUTOFLOW.PICK:
                     if (listReserve.Count > 0) {
-                        PieceModel testPls = null;
+                        PieceModel testPiece = null;
                         for (int i = 0; i < listReserve.Count; i++) {
                             if (listReserve[i].disp) {
-                                testPls = listReserve[i];
+                                testPiece = listReserve[i];
                                 break;
                             }
                         }
 
-                        if (testPls != null) {
-                            if (testPls.Rot != 0) {
-                                rotateListPiece(testPls);
+                        if (testPiece != null) {
+                            if (testPiece.Rot != 0) {
+                                rotateListPiece(testPiece);
                             }
                             else {
                                 PlaySE(SoundTable2.SE.Pickup);
-                                ListToMain(testPls);
+                                ListToMain(testPiece);
 
                                 float tx, ty;
-                                GetPiecePos(out tx, out ty, testPls.nBlockPosX, testPls.nBlockPosY);
+                                GetPiecePos(out tx, out ty, testPiece.nBlockPosX, testPiece.nBlockPosY);
                                 if (InputCapture.GetKey(KeyCode.LeftControl) || InputCapture.GetKey(KeyCode.RightControl)) {
-                                    testPls.movePos(tx, ty, 1.0f / 60.0f);
+                                    testPiece.movePos(tx, ty, 1.0f / 60.0f);
                                 }
                                 else {
-                                    testPls.movePos(tx, ty, 0.5f);
+                                    testPiece.movePos(tx, ty, 0.5f);
                                 }
-                                testMovePiece = testPls;
+                                testMovePiece = testPiece;
                                 autoFlow = AUTOFLOW.MOVE;
                                 testMoveTime = 0;
                             }
@@ -1064,11 +1064,11 @@ namespace Jigsaw {
                         m2.RestorePos();
                     }
                     else {
-                        bool flag = InsertList(nMoveBeforeIndex, m2);
+                        bool reused = InsertList(nMoveBeforeIndex, m2);
                         int no = nMoveBeforeIndex;
                         // If the placeholder was reused, the animation starts at its index.
                         // Otherwise it starts one slot later.
-                        if (flag == false) {
+                        if (reused == false) {
                             no++;
                         }
                         moveReserve(no);
@@ -1400,19 +1400,19 @@ namespace Jigsaw {
         /// 2. Hidden pieces are deactivated and take no slot.
         /// </summary>
         private void setList() {
-            int studentNo = 0;
+            int slotNo = 0;
 
             goListBase.transform.localPosition = new Vector3(listReserveBasePosition[0].x, listReserveBasePosition[0].y, 400);
             foreach (PieceModel m in listReserve) {
                 m.transform.SetParent(goListBase.transform);
                 if (m.disp) {
                     m.gameObject.SetActive(true);
-                    int YY = studentNo / listReserveWidthCount;
-                    int XX = studentNo % listReserveWidthCount;
+                    int YY = slotNo / listReserveWidthCount;
+                    int XX = slotNo % listReserveWidthCount;
                     float px = listReserveBasePosition[XX].x + listReserveNextLineOffset[XX].x * YY - goListBase.transform.localPosition.x;
                     float py = listReserveBasePosition[XX].y + listReserveNextLineOffset[XX].y * YY - goListBase.transform.localPosition.y;
                     m.setPos(px, py);
-                    studentNo++;
+                    slotNo++;
                 }
                 else {
                     m.gameObject.SetActive(false);
@@ -1426,11 +1426,11 @@ namespace Jigsaw {
         /// the whole range.
         /// </summary>
         private void SetScrollBarSize() {
-            float overReview = 0;
+            float overScroll = 0;
             if (goListBase.transform.localPosition.y > vlistLimitMax) {
-                overReview = goListBase.transform.localPosition.y - vlistLimitMax;
+                overScroll = goListBase.transform.localPosition.y - vlistLimitMax;
             }
-            scrollBar.SetPage((vlistLimitMax - vlistLimitMin) + overReview, areaTray.height);
+            scrollBar.SetPage((vlistLimitMax - vlistLimitMin) + overScroll, areaTray.height);
         }
 
         /// <summary>

@@ -100,14 +100,14 @@ namespace ImageLayoutLib.Object
 	        	var fix = "...";
 	        	for (var i = 0; i < txt.Length; i++) {
 	            	str += txt[i];
-	            	var stra = str + "...";
-	            	ctl.text = stra;
+	            	var candidate = str + "...";
+	            	ctl.text = candidate;
 	            	preferredWidth = ctl.preferredWidth;
 	            	if (width < preferredWidth) {
 	                	ctl.text = fix;
 	                	break;
 	            	}
-	            	fix = stra;
+	            	fix = candidate;
 	        	}
 			}
 	    }

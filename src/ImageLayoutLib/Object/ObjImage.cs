@@ -249,8 +249,8 @@ namespace ImageLayoutLib.Object
 				}
 				else if (blinkStartAlpha > blinkEndAlpha) {
 					// Mirror of the rising case, so the alpha moves from sa down toward ea.
-					var chg = -(blinkEndAlpha - blinkStartAlpha);
-					Col.a = -Mathf.PingPong(blinkTime, chg) + blinkStartAlpha;
+					var span = -(blinkEndAlpha - blinkStartAlpha);
+					Col.a = -Mathf.PingPong(blinkTime, span) + blinkStartAlpha;
 				}
 				else {
 					Col.a = blinkStartAlpha;

@@ -218,10 +218,10 @@ namespace ImageLayoutLib.Object
 				}
 				else if (blinkStartAlpha > blinkEndAlpha)
 				{
-					// This is the descending case: n is the positive span, subtracted from the
-					// start alpha.
-					float n = -(blinkEndAlpha - blinkStartAlpha);
-					Col.a = -Mathf.PingPong(blinkTime, n) + blinkStartAlpha;
+					// This is the descending case: the positive span is subtracted from the start
+					// alpha.
+					float span = -(blinkEndAlpha - blinkStartAlpha);
+					Col.a = -Mathf.PingPong(blinkTime, span) + blinkStartAlpha;
 				}
 				else
 				{
