@@ -271,7 +271,7 @@ public class DatabaseTable
 					DatabaseTable subtable = DatabaseTable.LoadTable( sublistpath, ab, false );
 
 					// 読み込んだリストを結合する
-					table.MargeList( subtable );
+					table.MergeList( subtable );
 				}
 			}
 
@@ -295,7 +295,7 @@ public class DatabaseTable
 
 				// リストはもういらない
 				table.list.Clear();
-				// With list null, MargeList on this table does nothing, so all merging has to
+				// With list null, MergeList on this table does nothing, so all merging has to
 				// happen before this point.
 				table.list = null;
 			}
@@ -457,7 +457,7 @@ public class DatabaseTable
 	//
 	//
 	//========================================
-	void MargeList( DatabaseTable src )
+	void MergeList( DatabaseTable src )
 	{
 		// Does nothing once this table's list has been released after building the map.
 		if( src == null ) return;

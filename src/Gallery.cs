@@ -16,7 +16,7 @@ public class Gallery : MonoBehaviour
 	private ImageLayout imageLayout;
 	private ObjButton btnUp;
 	private ObjButton btnDown;
-	private ObjButton btnCurent;
+	private ObjButton btnCurrent;
 	private float fadeTime = 0.25f;
 	private ObjImage imgWheel1;
 	private ObjImage imgWheel2;
@@ -126,9 +126,9 @@ public class Gallery : MonoBehaviour
 					if (btnUp != null) {
 						btnUp.Visible (true);
 					}
-					btnCurent = btnUp;
+					btnCurrent = btnUp;
 				}
-				// DispWheel forces false unless btnCurent is btnDown, so at fit size this only
+				// DispWheel forces false unless btnCurrent is btnDown, so at fit size this only
 				// records the wheel as hidden.
 				DispWheel (true);
 				hideBtn = false;
@@ -149,25 +149,25 @@ public class Gallery : MonoBehaviour
 					btnDown.Visible (false);
 				}
 				DispWheel(false);
-				btnCurent = null;
+				btnCurrent = null;
 				modeUp = false;
 			} else {
-				if (minScale < 1f && btnCurent != null) {
+				if (minScale < 1f && btnCurrent != null) {
 					// Buttons hide after the cursor rests for 2 s and come back when it moves, but
 					// not while a drag is pending or running.
 					if (hideBtn == true) {							//ボタンを消している
 						if (beforePos != GetMousePos () && modeDrag == false && modePreDrag == false) {		//カーソルが動いたらボタン表示
 							hideBtn = false;
-							btnCurent.Visible (true);
+							btnCurrent.Visible (true);
 							DispWheel (true);
 							passCursorStop = 0f;
 						}
-					} else if (btnCurent.IsActive () == false) {
+					} else if (btnCurrent.IsActive () == false) {
 						if (beforePos == GetMousePos ()) {
 							passCursorStop += Time.deltaTime;
 							if (passCursorStop >= 2f) {
 								hideBtn = true;
-								btnCurent.Visible (false);
+								btnCurrent.Visible (false);
 								DispWheel (false);
 								passCursorStop = 0f;
 							}
@@ -201,7 +201,7 @@ public class Gallery : MonoBehaviour
 				if (btnDown != null) {
 					btnDown.Visible (true);
 				}
-				btnCurent = btnDown;
+				btnCurrent = btnDown;
 				DispWheel (true);
 			}
 			break;
@@ -213,7 +213,7 @@ public class Gallery : MonoBehaviour
 				if (btnUp != null) {
 					btnUp.Visible (true);
 				}
-				btnCurent = btnUp;
+				btnCurrent = btnUp;
 				DispWheel (true);
 			}
 			break;
@@ -280,7 +280,7 @@ public class Gallery : MonoBehaviour
 		easingSprite.SetColor (new Color (1f, 1f, 1f, 0f));
 		easingSprite.ColorTo (new Color (1f, 1f, 1f, 1f), fadeTime, EasingSprite.EASING.OUT);
 		img.SetActive (true);
-		btnCurent = null;
+		btnCurrent = null;
 		frame = 0f;
 		mode = Mode.Disp;
 		modeUp = false;
@@ -330,7 +330,7 @@ public class Gallery : MonoBehaviour
 	void DispWheel(bool disp)
 	{
 		// The wheel shows only while zoomed (btnDown current) and never during a drag.
-		if (btnCurent != btnDown) {
+		if (btnCurrent != btnDown) {
 			disp = false;
 		}
 		if (modeDrag || modePreDrag) {
@@ -370,7 +370,7 @@ public class Gallery : MonoBehaviour
 					vDragStart = Camera.main.ScreenToWorldPoint (Input.mousePosition);
 					//ドラッグモードに入ったらボタンを消す
 					hideBtn = true;
-					btnCurent.Visible (false);
+					btnCurrent.Visible (false);
 					DispWheel (false);
 				}
 			}

@@ -83,7 +83,7 @@ public class ListNodeInfo : MonoBehaviour {
 		enablePannel = true;
 
 		if( !back ) {
-			MakeOverray( n );
+			MakeOverlay( n );
 		}
 		else {
 			MakeBack();
@@ -94,7 +94,7 @@ public class ListNodeInfo : MonoBehaviour {
 		return nodeID;
 	}
 
-	private void MakeOverray( TreeNodeInfo n ) {
+	private void MakeOverlay( TreeNodeInfo n ) {
 		if( n == null )		return;
 
 		TreeNodeInfo.Info info = n.GetInfo();

@@ -70,7 +70,7 @@ public class PreviewWindow : MonoBehaviour {
 			    }
 			}
 		    } else
-		    if ( IsCusorOnPreview() ) {
+		    if ( IsCursorOnPreview() ) {
 			float scroll = InputCapture.GetMouseWheel();
 			// The wheel is read only on frames when the button is not pressed down.
 			if ( scroll != 0 ) {	//Scroll発生時
@@ -93,7 +93,7 @@ public class PreviewWindow : MonoBehaviour {
 
 	}
 
-	public bool IsCusorOnPreview() {
+	public bool IsCursorOnPreview() {
 		RaycastHit h;
 		Ray r;
 		bool over=false;

@@ -308,7 +308,7 @@ namespace ImageLayoutLib {
             enableArea = GetLocatorMapRectLB(name);
         }
 
-        public void ApendEventSystem() {
+        public void AppendEventSystem() {
             GameObject eventobj = Resources.Load("ImageLayout/Prefabs/EventSystem") as GameObject;
             if (eventobj != null) { 
                 GameObject obj = Instantiate(eventobj);

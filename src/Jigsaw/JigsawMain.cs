@@ -594,7 +594,7 @@ namespace Jigsaw {
                 }
                 else {
                     // The wheel counts as one notch per frame and scrolls half a tray piece.
-                    if (previewWindow.IsCusorOnPreview() == false) {
+                    if (previewWindow.IsCursorOnPreview() == false) {
                         float lWheel = InputCapture.GetMouseWheel();
                         if (lWheel > 0) {
                             lWheel = 1;

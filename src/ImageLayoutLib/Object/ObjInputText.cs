@@ -65,7 +65,7 @@ namespace ImageLayoutLib.Object {
 			return objText;
 		}
 
-		public Text GetPlacefolder() {
+		public Text GetPlaceholder() {
 			Transform found = transform.Find("Placeholder");
 			if( found!=null ) {
 				Text txt = found.gameObject.GetComponent<Text>();
@@ -82,7 +82,7 @@ namespace ImageLayoutLib.Object {
 			}
 		}
 
-		public void SetInteracable(bool enable) {
+		public void SetInteractable(bool enable) {
 			InputField inp = gameObject.GetComponent<InputField>();
 			if( inp!=null ) {
 				if( inp.interactable != enable ) inp.interactable = enable;
