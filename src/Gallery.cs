@@ -107,7 +107,7 @@ public class Gallery : MonoBehaviour
 				passWheel -= 2.5f;
 			}
 			float r = passWheel / 2.5f;
-			var y = Mathf.Sin (r * 3.1415927f * 2f);
+			var y = Mathf.Sin (r * Mathf.PI * 2f);
 			posWheel = posOrgWheel;
 			posWheel.y += y * 30f;
 			imgWheel2.SetPosition (posWheel);

@@ -1285,16 +1285,16 @@ namespace Jigsaw {
             float ax = 0.5f;
             float ay = 0.5f;
             if (x == 0) {
-                ax = 0.33333334f;
+                ax = 1.0f / 3.0f;
             }
             if (y == 0) {
-                ay = 0.33333334f;
+                ay = 1.0f / 3.0f;
             }
             if (x == dx - 1) {
-                ax = 0.6666667f;
+                ax = 2.0f / 3.0f;
             }
             if (y == dy - 1) {
-                ay = 0.6666667f;
+                ay = 2.0f / 3.0f;
             }
             float px, py;
             px = x * width - ws;

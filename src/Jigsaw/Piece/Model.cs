@@ -321,7 +321,7 @@ public class Model : MonoBehaviour, IComparable
     /// </summary>
     public static Model CreateEmpty(GameObject parent)
     {
-	var name = string.Format("piece_empty");
+	var name = "piece_empty";
         var g = new GameObject(name);
 
 	var o = g.AddComponent<Model>();
