@@ -24,7 +24,7 @@ namespace ImageLayoutLib.Object
 		/// <param name="tex">生成オブジェクトの元テクスチャ</param>
 		/// <param name="csize">キャンバスサイズ (幅、高さ)</param>
 		/// <param name="pri">画像ブロック毎のプライオリティオフセットのかける値</param>
-		public static new GameObject Create( bool canvasmode, ImageLayout layout, string name, GameObject parent, List<Attr> info, Texture2D tex, Vector2 csize, float pri, int order )
+		public static GameObject Create( bool canvasmode, ImageLayout layout, string name, GameObject parent, List<Attr> info, Texture2D tex, Vector2 csize, float pri, int order )
 		{
 			if (info.Count == 0)
 			{
